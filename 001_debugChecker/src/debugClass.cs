@@ -29,8 +29,7 @@ namespace debugChecker
         }
         public string getMessage()
         {
-            // The message already contains the url, so the returned text shows it twice.
-            return (message + " " + url);
+            return (message);
         }
         public bool checkDebugState()
         {

@@ -14,7 +14,7 @@ namespace LANDETRO.Journaling.Config
 
             approot += "\\JSettings.xml";
 
-            Global.LoadSettings(settings, null);
+            Global.LoadSettings(settings, approot);
 
             // Always reports success; nothing above returns false.
             return true;

@@ -269,12 +269,12 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 		/// <summary>
 		/// Returns the emails being monitored
 		/// </summary>
-		public virtual LANDETRO.Journaling.JournalingDataSet GetEmails(System.Collections.ArrayList arrEmails)
+		public virtual LANDETRO.Journaling.DAL.JournalingDataSet GetEmails(System.Collections.ArrayList arrEmails)
 		{
 			System.Diagnostics.Trace.WriteLine("GetEmails. Emails passed: " + arrEmails.Count.ToString(), strCat);
 
 			//Create data set
-			LANDETRO.Journaling.JournalingDataSet dsData = new LANDETRO.Journaling.JournalingDataSet();
+			LANDETRO.Journaling.DAL.JournalingDataSet dsData = new LANDETRO.Journaling.DAL.JournalingDataSet();
 
 			System.Data.SqlClient.SqlConnection connConnection = PrepareConnection();
 			System.Data.SqlClient.SqlCommand sqlCmd = new System.Data.SqlClient.SqlCommand();
@@ -336,12 +336,12 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 		/// <param name="arrEmails">list of emails being monitored</param>
 		/// <param name="iStart">index of the first thread</param>
 		/// <param name="iMax">maximum number of threads</param>
-		public virtual LANDETRO.Journaling.JournalingDataSet GetThreads(System.Collections.ArrayList arrEmails, int iStart, int iMax)
+		public virtual LANDETRO.Journaling.DAL.JournalingDataSet GetThreads(System.Collections.ArrayList arrEmails, int iStart, int iMax)
 		{
 			System.Diagnostics.Trace.WriteLine("GetThreads. Emails passed: " + arrEmails.Count.ToString() + " iStart"+iStart+" iMax="+iMax, strCat);
 
 			System.Data.SqlClient.SqlConnection connConnection = PrepareConnection();
-			LANDETRO.Journaling.JournalingDataSet dsData = new LANDETRO.Journaling.JournalingDataSet();
+			LANDETRO.Journaling.DAL.JournalingDataSet dsData = new LANDETRO.Journaling.DAL.JournalingDataSet();
 			System.Data.SqlClient.SqlCommand sqlCmd = new System.Data.SqlClient.SqlCommand();
 
 			if (arrEmails.Count == 0)
@@ -443,7 +443,7 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 		/// fills the threads data set
 		/// </summary>
 		/// <param name="arrEmails">list of emails being monitored</param>
-		public virtual LANDETRO.Journaling.JournalingDataSet GetThreads(System.Collections.ArrayList arrEmails)
+		public virtual LANDETRO.Journaling.DAL.JournalingDataSet GetThreads(System.Collections.ArrayList arrEmails)
 		{
 			return GetThreads(arrEmails, -1, -1);
 		}
@@ -519,11 +519,11 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 		/// </summary>
 		/// <param name="strThreadID">thread id</param>
 		/// <param name="arrEmails">emails</param>
-		public virtual LANDETRO.Journaling.JournalingDataSet GetMessages(string strThreadID, System.Collections.ArrayList arrEmails)
+		public virtual LANDETRO.Journaling.DAL.JournalingDataSet GetMessages(string strThreadID, System.Collections.ArrayList arrEmails)
 		{
 			System.Diagnostics.Trace.WriteLine("GetMessages. Thread ID: "+strThreadID+", Emails passed: " + arrEmails.Count.ToString(), strCat);
 
-			LANDETRO.Journaling.JournalingDataSet dsData = new LANDETRO.Journaling.JournalingDataSet();
+			LANDETRO.Journaling.DAL.JournalingDataSet dsData = new LANDETRO.Journaling.DAL.JournalingDataSet();
 			System.Data.SqlClient.SqlConnection connConnection = PrepareConnection();
 			System.Data.SqlClient.SqlCommand sqlCmd = new System.Data.SqlClient.SqlCommand();
 			AddParamToSQLCmd(sqlCmd, "@ThreadID", System.Data.SqlDbType.NVarChar, 0, System.Data.ParameterDirection.Input, strThreadID);
@@ -549,7 +549,7 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 
 			System.Diagnostics.Trace.WriteLine("GetMessages. Get addresses", strCat);
 
-			foreach (LANDETRO.Journaling.JournalingDataSet.MessagesRow rowMessage in dsData.Messages)
+			foreach (LANDETRO.Journaling.DAL.JournalingDataSet.MessagesRow rowMessage in dsData.Messages)
 			{
 				sqlCmd.Parameters.Clear();
 				AddParamToSQLCmd(sqlCmd, "@ID", System.Data.SqlDbType.Float, 0, System.Data.ParameterDirection.Input, rowMessage.ID);
@@ -590,11 +590,11 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 
 				// clear messages To field and prepare hash table for authorization check
 				rowMessage.To = "";
-				foreach (LANDETRO.Journaling.JournalingDataSet.ContactToRow rowContact in rowMessage.GetContactToRows())
+				foreach (LANDETRO.Journaling.DAL.JournalingDataSet.ContactToRow rowContact in rowMessage.GetContactToRows())
 				{
 					hashAccess[rowContact.Email] = 1;
 				}
-				foreach (LANDETRO.Journaling.JournalingDataSet.ContactCCRow rowContact in rowMessage.GetContactCCRows())
+				foreach (LANDETRO.Journaling.DAL.JournalingDataSet.ContactCCRow rowContact in rowMessage.GetContactCCRows())
 				{
 					hashAccess[rowContact.Email] = 1;
 				}
@@ -641,11 +641,11 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 		/// Message data set
 		/// </summary>
 		/// <param name="fMessageID">Message ID</param>
-		public virtual LANDETRO.Journaling.JournalingDataSet GetEmailMessage(double fMessageID)
+		public virtual LANDETRO.Journaling.DAL.JournalingDataSet GetEmailMessage(double fMessageID)
 		{
 			System.Diagnostics.Trace.WriteLine("GetEmailMessage. MessageID: " + fMessageID, strCat);
 
-			LANDETRO.Journaling.JournalingDataSet dsData = new LANDETRO.Journaling.JournalingDataSet();
+			LANDETRO.Journaling.DAL.JournalingDataSet dsData = new LANDETRO.Journaling.DAL.JournalingDataSet();
 			System.Data.SqlClient.SqlConnection connConnection = PrepareConnection();
 			System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
 			AddParamToSQLCmd(cmd, "@ID", System.Data.SqlDbType.Float, 0, System.Data.ParameterDirection.Input, fMessageID);
@@ -712,7 +712,7 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 
 			dsData.Messages[0].To = "";
 			dsData.Messages[0].CC = "";
-			foreach (LANDETRO.Journaling.JournalingDataSet.ContactToRow row in dsData.Messages[0].GetContactToRows())
+			foreach (LANDETRO.Journaling.DAL.JournalingDataSet.ContactToRow row in dsData.Messages[0].GetContactToRows())
 			{
 				dsData.Messages[0].To = dsData.Messages[0].To + "; " + row.Email;
 			}
@@ -720,7 +720,7 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 			{
 				dsData.Messages[0].To = dsData.Messages[0].To.Remove(0, 2);
 			}
-			foreach (LANDETRO.Journaling.JournalingDataSet.ContactCCRow row in dsData.Messages[0].GetContactCCRows())
+			foreach (LANDETRO.Journaling.DAL.JournalingDataSet.ContactCCRow row in dsData.Messages[0].GetContactCCRows())
 			{
 				dsData.Messages[0].CC = dsData.Messages[0].CC + "; " + row.Email;
 			}
@@ -742,11 +742,11 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 		/// Returns email body
 		/// </summary>
 		/// <param name="fMessageID">Message ID</param>
-		public virtual LANDETRO.Journaling.JournalingDataSet GetEmailBody(double fMessageID)
+		public virtual LANDETRO.Journaling.DAL.JournalingDataSet GetEmailBody(double fMessageID)
 		{
 			System.Diagnostics.Trace.WriteLine("GetEmailBody. MessageID: " + fMessageID, strCat);
 
-			LANDETRO.Journaling.JournalingDataSet dsData = new LANDETRO.Journaling.JournalingDataSet();
+			LANDETRO.Journaling.DAL.JournalingDataSet dsData = new LANDETRO.Journaling.DAL.JournalingDataSet();
 			System.Data.SqlClient.SqlConnection connConnection = PrepareConnection();
 			System.Data.SqlClient.SqlCommand sqlCmd = new System.Data.SqlClient.SqlCommand();
 			AddParamToSQLCmd(sqlCmd, "@ID", System.Data.SqlDbType.Float, 0, System.Data.ParameterDirection.Input, fMessageID);
@@ -777,11 +777,11 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 		/// </summary>
 		/// <param name="fMessageID">Message ID</param>
 		/// <param name="iAttachmentID">attachment ID</param>
-		public virtual LANDETRO.Journaling.JournalingDataSet GetEmailAttachment(double fMessageID, int iAttachmentID)
+		public virtual LANDETRO.Journaling.DAL.JournalingDataSet GetEmailAttachment(double fMessageID, int iAttachmentID)
 		{
 			System.Diagnostics.Trace.WriteLine("GetEmailAttachment. MessageID: " + fMessageID + " AttachID: " + iAttachmentID, strCat);
 
-			LANDETRO.Journaling.JournalingDataSet dsData = new LANDETRO.Journaling.JournalingDataSet();
+			LANDETRO.Journaling.DAL.JournalingDataSet dsData = new LANDETRO.Journaling.DAL.JournalingDataSet();
 			System.Data.SqlClient.SqlConnection connConnection = PrepareConnection();
 			System.Data.SqlClient.SqlCommand sqlCmd = new System.Data.SqlClient.SqlCommand();
 			AddParamToSQLCmd(sqlCmd, "@ID", System.Data.SqlDbType.Float, 0, System.Data.ParameterDirection.Input, fMessageID);
@@ -812,11 +812,11 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 		/// Returns all email attachments
 		/// </summary>
 		/// <param name="fMessageID">Message ID</param>
-		public virtual LANDETRO.Journaling.JournalingDataSet GetEmailAllAttachments(double fMessageID)
+		public virtual LANDETRO.Journaling.DAL.JournalingDataSet GetEmailAllAttachments(double fMessageID)
 		{
 			System.Diagnostics.Trace.WriteLine("GetEmailAttachments. MessageID: " + fMessageID, strCat);
 
-			LANDETRO.Journaling.JournalingDataSet dsData = new LANDETRO.Journaling.JournalingDataSet();
+			LANDETRO.Journaling.DAL.JournalingDataSet dsData = new LANDETRO.Journaling.DAL.JournalingDataSet();
 			System.Data.SqlClient.SqlConnection connConnection = PrepareConnection();
 			System.Data.SqlClient.SqlCommand sqlCmd = new System.Data.SqlClient.SqlCommand();
 			AddParamToSQLCmd(sqlCmd, "@ID", System.Data.SqlDbType.Float, 0, System.Data.ParameterDirection.Input, fMessageID);
@@ -847,7 +847,7 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 		/// </summary>
 		/// <param name="colQueryClauses">clauses</param>
 		/// <returns>data set</returns>
-		public virtual LANDETRO.Journaling.JournalingDataSet PerformQuery(System.Collections.ArrayList colQueryClauses, System.Collections.ArrayList arrEmails, string strSort, int iStart, int iMax, out int iTotal, int iLimit)
+		public virtual LANDETRO.Journaling.DAL.JournalingDataSet PerformQuery(System.Collections.ArrayList colQueryClauses, System.Collections.ArrayList arrEmails, string strSort, int iStart, int iMax, out int iTotal, int iLimit)
 		{
 			System.Diagnostics.Trace.WriteLine("PerformQuery. Clauses: " + colQueryClauses.Count + " emails:" + arrEmails.Count, strCat);
 
@@ -1045,7 +1045,7 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 
 				// Perform search
 				SetCommandType(sqlCmd, connConnection, System.Data.CommandType.Text, resultQuery);
-				LANDETRO.Journaling.JournalingDataSet dsData = new LANDETRO.Journaling.JournalingDataSet();
+				LANDETRO.Journaling.DAL.JournalingDataSet dsData = new LANDETRO.Journaling.DAL.JournalingDataSet();
 				dsData.EnforceConstraints = false;
 				this.MessagesAdapter.SelectCommand = sqlCmd;
 				try
@@ -1100,7 +1100,7 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 		/// </summary>
 		/// <param name="colQueryClauses">clauses</param>
 		/// <returns>data set</returns>
-		public virtual LANDETRO.Journaling.JournalingDataSet PerformQuery(System.Collections.ArrayList colQueryClauses, System.Collections.ArrayList arrEmails)
+		public virtual LANDETRO.Journaling.DAL.JournalingDataSet PerformQuery(System.Collections.ArrayList colQueryClauses, System.Collections.ArrayList arrEmails)
 		{
 			int iTotal;
 			return PerformQuery(colQueryClauses, arrEmails, "DT DESC", -1, -1, out iTotal, -1);
@@ -1111,7 +1111,7 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 		/// </summary>
 		/// <param name="colQueryClauses">clauses</param>
 		/// <returns>data set</returns>
-		public virtual LANDETRO.Journaling.JournalingDataSet PerformQuery(System.Collections.ArrayList colQueryClauses, System.Collections.ArrayList arrEmails, string strSort, int iStart, int iMax, out int iTotal)
+		public virtual LANDETRO.Journaling.DAL.JournalingDataSet PerformQuery(System.Collections.ArrayList colQueryClauses, System.Collections.ArrayList arrEmails, string strSort, int iStart, int iMax, out int iTotal)
 		{
 			return PerformQuery(colQueryClauses, arrEmails, strSort, iStart, iMax, out iTotal, -1);
 		}

@@ -5,6 +5,8 @@ using LANDETRO.Journaling.Exceptions;
 using LANDETRO.Journaling.Settings;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace LANDETRO.Journaling.Tests
 {
 	public class SettingsTests

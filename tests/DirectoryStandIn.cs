@@ -1,6 +1,11 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
+using LANDETRO.Journaling.ADRemoting;
+using Microsoft.Samples.Runtime.Remoting.Security;
 
 namespace LANDETRO.Journaling.Tests
 {
@@ -25,10 +30,44 @@ namespace LANDETRO.Journaling.Tests
 			Process.Start("bash", "-c \"kill $(cat /tmp/landetro-directory/slapd.pid); sleep 0.5\"").WaitForExit();
 		}
 
+		/// <summary>
+		/// A remoting client channel with the security sink, as the web application has it.
+		/// </summary>
+		public static TcpClientChannel SecureChannel()
+		{
+			Hashtable props = new Hashtable();
+			props["name"] = "secure";
+			BinaryClientFormatterSinkProvider formatter = new BinaryClientFormatterSinkProvider();
+			formatter.Next = new SecurityClientChannelSinkProvider();
+			TcpClientChannel channel = new TcpClientChannel(props, formatter);
+			ChannelServices.RegisterChannel(channel, false);
+			return channel;
+		}
+
+		public static Exchange RemoteExchange()
+		{
+			return (Exchange)Activator.GetObject(typeof(Exchange), "tcp://127.0.0.1:8085/Exchange.rem");
+		}
+
+		/// <summary>
+		/// Copies a built program's folder, so a test may change its files.
+		/// </summary>
+		public static string Copy(string strFolder)
+		{
+			string strCopy = Path.Combine(Path.GetTempPath(), "copy" + Guid.NewGuid().ToString("N"));
+			Process.Start("cp", "-r " + Path.Combine(Root, strFolder) + " " + strCopy).WaitForExit();
+			return strCopy;
+		}
+
 		public static Process Run(string strExe, string strArguments)
 		{
-			ProcessStartInfo info = new ProcessStartInfo("mono", Path.GetFileName(strExe) + " " + strArguments);
-			info.WorkingDirectory = Path.GetDirectoryName(strExe);
+			return Run("mono", Path.GetFileName(strExe) + " " + strArguments, Path.GetDirectoryName(strExe));
+		}
+
+		public static Process Run(string strProgram, string strArguments, string strFolder)
+		{
+			ProcessStartInfo info = new ProcessStartInfo(strProgram, strArguments);
+			info.WorkingDirectory = strFolder;
 			info.UseShellExecute = false;
 			info.RedirectStandardInput = true;
 			info.RedirectStandardOutput = true;

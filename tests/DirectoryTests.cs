@@ -7,7 +7,6 @@ using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using LANDETRO.Journaling.ADRemoting;
 using LANDETRO.Journaling.Exceptions;
-using Microsoft.Samples.Runtime.Remoting.Security;
 using Xunit;
 
 namespace LANDETRO.Journaling.Tests
@@ -69,14 +68,8 @@ namespace LANDETRO.Journaling.Tests
 			try
 			{
 				Assert.Contains("currently running", host.StandardOutput.ReadLine());
-				Hashtable props = new Hashtable();
-				props["name"] = "secure";
-				BinaryClientFormatterSinkProvider formatter = new BinaryClientFormatterSinkProvider();
-				formatter.Next = new SecurityClientChannelSinkProvider();
-				channel = new TcpClientChannel(props, formatter);
-				ChannelServices.RegisterChannel(channel, false);
-
-				Exchange ex = (Exchange)Activator.GetObject(typeof(Exchange), "tcp://127.0.0.1:8085/Exchange.rem");
+				channel = DirectoryStandIn.SecureChannel();
+				Exchange ex = DirectoryStandIn.RemoteExchange();
 				Assert.True(RemotingServices.IsTransparentProxy(ex));
 				Assert.True(ex.GetProxyEmails("alice").Contains("a.smith@example.com"));
 			}

@@ -4,6 +4,7 @@ using System.IO;
 
 using ICSharpCode.SharpZipLib;
 using ICSharpCode.SharpZipLib.GZip;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace LANDETRO.Journaling.ASPNET.Code
 {

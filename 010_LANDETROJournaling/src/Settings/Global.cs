@@ -108,6 +108,19 @@ namespace LANDETRO.Journaling.Settings
 				cache.Remove(CACHE_ARCHIVE);
 		}
 	
+		/// <summary>
+		/// Full access to every mailbox belongs to the members of the all-access group that the
+		/// General tab chose; with no group chosen, nobody has it.
+		/// </summary>
+		public static bool AuthorizeFullAccess(Cache cache, WindowsPrincipal user)
+		{
+			ArchiveSettings aset = new ArchiveSettings();
+			LoadSettings(aset, new DLESettings(), cache, (WindowsIdentity)user.Identity);
+			if (aset.Other[0].IsAllAccessGroupNull() || aset.Other[0].AllAccessGroup.Length == 0)
+				return false;
+			return user.IsInRole(aset.Other[0].AllAccessGroup);
+		}
+
 		#region Data layer
 
 		/// <summary>

@@ -110,7 +110,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 			ViewState["DleDS"] = this.DleDS.GetXml();
 
 			// Assumes the dledb table holds at least one row; an empty table throws here.
-			STRemoting.DLESettings.dledbRow dledb = this.DleDS.dledb[0];
+			Settings.DLESettings.dledbRow dledb = this.DleDS.dledb[0];
 			textMDBFile.Text = dledb.dbpath;
 			txtSQLServer.Text = dledb.dbserver;
 			// The backend number is used directly as the list index: 0 is the Access file, any
@@ -529,7 +529,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 		{
 			LANDETRO.Journaling.Settings.DLESettings ds = new LANDETRO.Journaling.Settings.DLESettings();
 
-			STRemoting.DLESettings.dledbRow drDLE = ds.dledb.NewdledbRow();
+			Settings.DLESettings.dledbRow drDLE = ds.dledb.NewdledbRow();
 			drDLE.id = 0;
 			drDLE.dbpath = textMDBFile.Text;
 			drDLE.dbserver = txtSQLServer.Text;

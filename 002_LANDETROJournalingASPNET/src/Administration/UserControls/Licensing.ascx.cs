@@ -12,7 +12,6 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 	using LANDETRO.WebComponents.Localization;
 	using LANDETRO.Journaling.Settings;
 	using LANDETRO.Journaling.RCRemoting;
-	using LANDETRO.Journaling.STRemoting;
 
 	/// <summary>
 	///		Summary description for Licensing.

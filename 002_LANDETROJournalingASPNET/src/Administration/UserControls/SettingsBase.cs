@@ -173,7 +173,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 				return;
 			}
 
-			LANDETRO.Journaling.STRemoting.ArchiveSettings.ExceptionRow ExceptAddressRow = DS.Exception.FindByAddress(txtAddress.Text);
+			LANDETRO.Journaling.Settings.ArchiveSettings.ExceptionRow ExceptAddressRow = DS.Exception.FindByAddress(txtAddress.Text);
 
 			if(ExceptAddressRow != null)
 			{
@@ -182,7 +182,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 				return;
 			}
 
-			LANDETRO.Journaling.STRemoting.ArchiveSettings.ExceptionRow NewExceptRow = DS.Exception.NewExceptionRow();
+			LANDETRO.Journaling.Settings.ArchiveSettings.ExceptionRow NewExceptRow = DS.Exception.NewExceptionRow();
 			NewExceptRow.Address = txtAddress.Text;
 			// Every new exception hangs off the single Exceptions row, which therefore must
 			// already exist in the stored settings.
@@ -202,7 +202,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 			// The grid's data key holds the address, so the row is found by value rather than by
 			// position in the sorted view.
 			string strDelete = lstExceptions.DataKeys[e.Item.ItemIndex].ToString();
-			LANDETRO.Journaling.STRemoting.ArchiveSettings.ExceptionRow DeleteAddress = DS.Exception.FindByAddress(strDelete);
+			LANDETRO.Journaling.Settings.ArchiveSettings.ExceptionRow DeleteAddress = DS.Exception.FindByAddress(strDelete);
 			if(DeleteAddress != null)
 				DeleteAddress.Delete();
 			DS.AcceptChanges();
@@ -393,7 +393,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 				}
 				else
 				{
-					LANDETRO.Journaling.STRemoting.ArchiveSettings.FolderRow drRep = DS.Folder.NewFolderRow();
+					LANDETRO.Journaling.Settings.ArchiveSettings.FolderRow drRep = DS.Folder.NewFolderRow();
 					drRep.FolderAddress = strStore;
 					DS.Folder.AddFolderRow(drRep);
 				}
@@ -416,7 +416,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 						}
 						else
 						{
-							LANDETRO.Journaling.STRemoting.ArchiveSettings.FolderRow drRep = DS.Folder.NewFolderRow();
+							LANDETRO.Journaling.Settings.ArchiveSettings.FolderRow drRep = DS.Folder.NewFolderRow();
 							drRep.FolderAddress = strStore;
 							DS.Folder.AddFolderRow(drRep);
 						}

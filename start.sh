@@ -1,0 +1,62 @@
+#!/usr/bin/env bash
+# Starts the archiver on loopback for a try: the SQL Server and directory stand-ins, the
+# attendant under mono-service (its remoting plug-in serves the directory look-ups), the journal
+# database with sample mail, and the web viewer on nginx + fastcgi-mono-server4 at
+# http://127.0.0.1:8080/ (sign in as root, alice or bob; any password).
+# "start.sh stop" stops everything it started.
+set -euo pipefail
+root=$(cd "$(dirname "$0")" && pwd)
+run=/tmp/landetro
+web=$root/002_LANDETROJournalingASPNET/src
+attendant=$root/003_LANDETROJournalingAttendant/bin/Debug
+
+stop() {
+	for p in nginx fastcgi sqlserver; do
+		[ -f "$run/$p.pid" ] && kill "$(cat "$run/$p.pid")" 2>/dev/null || true
+	done
+	[ -f "$run/attendant.lock" ] && kill "$(cat "$run/attendant.lock")" 2>/dev/null || true
+	[ -f /tmp/landetro-directory/slapd.pid ] && kill "$(cat /tmp/landetro-directory/slapd.pid)" 2>/dev/null || true
+	sleep 1
+}
+stop
+[ "${1:-}" = "stop" ] && exit 0
+mkdir -p "$run"
+dotnet build "$root/LANDETROJournaling.slnx" -nologo -v q
+
+"$root/stubs/Directory/start.sh"
+(cd "$run" && exec mono "$root/stubs/SqlServer/bin/Debug/SqlServerStandIn.exe" > "$run/sqlserver.log" 2>&1) &
+echo $! > "$run/sqlserver.pid"
+rm -f "$run/attendant.lock"
+mono-service -l:"$run/attendant.lock" -d:"$attendant" LANDETRO.Journaling.Attendant.exe
+for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 0.2; done
+mono "$root/examples/SampleMail/bin/Debug/SampleMailExample.exe" "$web/bin/Settings/config.mdb"
+
+(cd "$web" && exec fastcgi-mono-server4 /applications=/:"$web" /socket=tcp:127.0.0.1:9000 > "$run/fastcgi.log" 2>&1) &
+echo $! > "$run/fastcgi.pid"
+cat > "$run/nginx.conf" <<CONF
+pid $run/nginx.pid;
+error_log $run/nginx-error.log;
+events { worker_connections 64; }
+http {
+	include /etc/nginx/mime.types;
+	access_log $run/nginx-access.log;
+	client_body_temp_path $run;
+	fastcgi_temp_path $run;
+	server {
+		listen 127.0.0.1:8080;
+		root $web;
+		rewrite ^/$ /browse.aspx last;
+		rewrite ^/(?i)administration/?$ /Administration/default.aspx last;
+		location ~* \.(css|gif)$ { }
+		location / {
+			include /etc/nginx/fastcgi_params;
+			fastcgi_param PATH_INFO "";
+			fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+			fastcgi_pass 127.0.0.1:9000;
+		}
+	}
+}
+CONF
+nginx -c "$run/nginx.conf"
+for i in $(seq 100); do curl -s -o /dev/null -u root:x http://127.0.0.1:8080/error.aspx?stat=404 && break; sleep 0.5; done
+echo "Mail archiver running at http://127.0.0.1:8080/"

@@ -1,0 +1,46 @@
+// Stand-in for IIS's integrated Windows sign-in, not it: there is no password check. The user
+// name given at the browser's Basic prompt (a "DOMAIN\" prefix is dropped) becomes the
+// request's WindowsPrincipal for that local account; Mono maps it to the Unix account, and
+// root is the administrator. Without a name, or with an unknown one, the answer is 401.
+using System;
+using System.Security.Principal;
+using System.Text;
+using System.Web;
+
+namespace WindowsSignIn
+{
+	public class WindowsSignInModule : IHttpModule
+	{
+		public void Init(HttpApplication application)
+		{
+			application.AuthenticateRequest += new EventHandler(OnAuthenticateRequest);
+		}
+
+		public void Dispose()
+		{
+		}
+
+		private void OnAuthenticateRequest(object sender, EventArgs e)
+		{
+			HttpApplication application = (HttpApplication)sender;
+			string strHeader = application.Request.Headers["Authorization"];
+			if (strHeader != null && strHeader.StartsWith("Basic "))
+			{
+				string strCredentials = Encoding.UTF8.GetString(Convert.FromBase64String(strHeader.Substring(6)));
+				string strUser = strCredentials.Split(':')[0];
+				strUser = strUser.Substring(strUser.IndexOf('\\') + 1);
+				try
+				{
+					application.Context.User = new WindowsPrincipal(new WindowsIdentity(strUser));
+					return;
+				}
+				catch (Exception)
+				{
+				}
+			}
+			application.Response.StatusCode = 401;
+			application.Response.AddHeader("WWW-Authenticate", "Basic realm=\"MailArchiver\"");
+			application.CompleteRequest();
+		}
+	}
+}

@@ -3,7 +3,7 @@
 # attendant under mono-service (its remoting plug-in serves the directory look-ups), the journal
 # database with sample mail, and the web viewer on nginx + fastcgi-mono-server4 at
 # http://127.0.0.1:8080/ (sign in as root, alice or bob; any password).
-# "start.sh stop" stops everything it started.
+# "start.sh stop" stops everything it started; "start.sh --no-build" skips the build.
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 run=/tmp/landetro
@@ -21,7 +21,7 @@ stop() {
 stop
 [ "${1:-}" = "stop" ] && exit 0
 mkdir -p "$run"
-dotnet build "$root/LANDETROJournaling.slnx" -nologo -v q
+[ "${1:-}" = "--no-build" ] || dotnet build "$root/LANDETROJournaling.slnx" -nologo -v q
 
 "$root/stubs/Directory/start.sh"
 (cd "$run" && exec mono "$root/stubs/SqlServer/bin/Debug/SqlServerStandIn.exe" > "$run/sqlserver.log" 2>&1) &
@@ -58,5 +58,5 @@ http {
 }
 CONF
 nginx -c "$run/nginx.conf"
-for i in $(seq 100); do curl -s -o /dev/null -u root:x http://127.0.0.1:8080/error.aspx?stat=404 && break; sleep 0.5; done
+for i in $(seq 120); do curl -sf -o /dev/null -u root:x "http://127.0.0.1:8080/error.aspx?stat=404" && break; sleep 0.5; done
 echo "Mail archiver running at http://127.0.0.1:8080/"

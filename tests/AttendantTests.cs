@@ -62,5 +62,20 @@ namespace LANDETRO.Journaling.Tests
 			Assert.Contains("value=\"/opt/archiver/Settings\\config.mdb\"", strConfig);
 			Assert.Contains("initializeData=\"/var/log/archiver/Remoting.log\"", strConfig);
 		}
+	
+		[Fact]
+		public void WebInstallerRewritesWebConfig()
+		{
+			string strFolder = DirectoryStandIn.Copy("002_LANDETROJournalingASPNET/src");
+			Process install = DirectoryStandIn.Run(Path.Combine(DirectoryStandIn.Root, "stubs/InstallUtil/bin/Debug/InstallUtil.exe"),
+				"/BaseDir=" + strFolder + " /SettingsDir=/opt/archiver/Settings /DataDir=/opt/archiver/Data /DALDir=/opt/archiver/DAL /DebugDir=/var/log/archiver/ /RemoteMachine=127.0.0.2 /RemotePort=9085 " + strFolder + "/bin/LANDETRO.Journaling.ASPNET.dll");
+			install.WaitForExit();
+			Assert.Equal(0, install.ExitCode);
+			string strConfig = File.ReadAllText(Path.Combine(strFolder, "web.config"));
+			Assert.Contains("value=\"/opt/archiver/Settings\\JSettings.xml\"", strConfig);
+			Assert.Contains("value=\"/opt/archiver/DAL\\LANDETRO.Journaling.DAL.MSSQL.dll\"", strConfig);
+			Assert.Contains("url=\"tcp://127.0.0.2:9085/Exchange.rem\"", strConfig);
+			Assert.Contains("initializeData=\"/var/log/archiver/LANDETRO.Web.log\"", strConfig);
+		}
 	}
 }

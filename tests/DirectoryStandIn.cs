@@ -27,7 +27,7 @@ namespace LANDETRO.Journaling.Tests
 
 		public static void Stop()
 		{
-			Process.Start("bash", "-c \"kill $(cat /tmp/landetro-directory/slapd.pid); sleep 0.5\"").WaitForExit();
+			Process.Start("bash", "-c \"pid=$(cat /tmp/landetro-directory/slapd.pid); kill $pid; while kill -0 $pid 2>/dev/null; do sleep 0.1; done\"").WaitForExit();
 		}
 
 		/// <summary>

@@ -11,7 +11,11 @@ run=${2:-/tmp/landetro-directory}
 getent group mailauditors >/dev/null || groupadd mailauditors
 for u in alice bob; do id "$u" >/dev/null 2>&1 || useradd -M "$u"; done
 usermod -a -G mailauditors alice
-if [ -f "$run/slapd.pid" ]; then kill "$(cat "$run/slapd.pid")" 2>/dev/null || true; sleep 0.5; fi
+if [ -f "$run/slapd.pid" ]; then
+	pid=$(cat "$run/slapd.pid")
+	kill "$pid" 2>/dev/null || true
+	while kill -0 "$pid" 2>/dev/null; do sleep 0.1; done
+fi
 rm -rf "$run"; mkdir -p "$run/data"
 cat > "$run/slapd.conf" <<CONF
 include /etc/ldap/schema/core.schema

@@ -29,13 +29,12 @@ namespace WindowsSignIn
 				string strCredentials = Encoding.UTF8.GetString(Convert.FromBase64String(strHeader.Substring(6)));
 				string strUser = strCredentials.Split(':')[0];
 				strUser = strUser.Substring(strUser.IndexOf('\\') + 1);
-				try
+				// Mono answers an unknown account with an identity without a name.
+				WindowsIdentity identity = new WindowsIdentity(strUser);
+				if (identity.Name.Length > 0)
 				{
-					application.Context.User = new WindowsPrincipal(new WindowsIdentity(strUser));
+					application.Context.User = new WindowsPrincipal(identity);
 					return;
-				}
-				catch (Exception)
-				{
 				}
 			}
 			application.Response.StatusCode = 401;

@@ -1,0 +1,135 @@
+using System;
+using System.Collections;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace LANDETRO.Journaling.Tests
+{
+	public class WebViewerTests : IClassFixture<WebHost>
+	{
+		private static string Ids(string html)
+		{
+			ArrayList ids = new ArrayList();
+			foreach (Match m in Regex.Matches(html, "message\\.aspx\\?ID=(\\d+)'"))
+				ids.Add(m.Groups[1].Value);
+			ids.Sort();
+			return String.Join(",", (string[])ids.ToArray(typeof(string)));
+		}
+
+		[Fact]
+		public void BrowseExpandsAThreadIntoItsMessages()
+		{
+			WebSession bob = new WebSession("bob");
+			bob.Get("browse.aspx");
+			Assert.Contains("bob@example.com", bob.Html);
+			Assert.DoesNotContain("ddlAccounts", bob.Html);
+			MatchCollection topics = Regex.Matches(bob.Html, "__doPostBack\\(&#39;([^&]*lnkTopic)&#39;,&#39;&#39;\\)\">Budget 2024<");
+			bob.Post("browse.aspx", topics[0].Groups[1].Value, "");
+			Match reply = Regex.Match(bob.Html, "__doPostBack\\('([^']*tvMessages)','(s[0-9.]+)'\\)\">RE: Budget 2024<");
+			Assert.Equal("s0.0", reply.Groups[2].Value);
+			bob.Post("browse.aspx", reply.Groups[1].Value, reply.Groups[2].Value);
+			Assert.EndsWith("message.aspx?ID=2", bob.Url);
+
+			WebSession alice = new WebSession("alice");
+			alice.Get("browse.aspx");
+			Assert.Contains("<option value=\"bob\">Bob Jones</option>", alice.Html);
+		}
+
+		[Fact]
+		public void MessageShowsHeadersAndRefusesOthersMail()
+		{
+			WebSession bob = new WebSession("bob");
+			bob.Get("message.aspx?ID=1");
+			Assert.Contains("mailto:alice@example.com", bob.Html);
+			Assert.Contains("attachment.aspx?ID=1&amp;AID=1'>plan.txt", bob.Html);
+			Assert.Contains("body.aspx?ID=1", bob.Html);
+			bob.Post("message.aspx?ID=1", "ctlInetHeaders$butShowHeaders", "");
+			Assert.Contains("Subject: Budget 2024", bob.Html);
+
+			WebSession root = new WebSession("root");
+			root.Get("message.aspx?ID=2");
+			Assert.Contains("You have no access to this message.", root.Html);
+			Assert.DoesNotContain("Looks good", root.Get("body.aspx?ID=2"));
+		}
+
+		[Fact]
+		public void BodyComesWithoutScriptsAndTextInPre()
+		{
+			WebSession bob = new WebSession("bob");
+			string html = bob.Get("body.aspx?ID=3");
+			Assert.Contains("Come along!", html);
+			Assert.DoesNotContain("<script", html);
+			Assert.StartsWith("<PRE>Hello Bob,", bob.Get("body.aspx?ID=1"));
+		}
+
+		[Fact]
+		public void AttachmentIsDecompressed()
+		{
+			WebSession alice = new WebSession("alice");
+			alice.Get("attachment.aspx?ID=1&AID=1");
+			Assert.Equal("Plan: spend less, save more.\r\n", Encoding.ASCII.GetString(alice.Body));
+			Assert.Contains("The attachment was not found.", alice.Get("attachment.aspx?ID=1&AID=7"));
+		}
+
+		private static string Search(WebSession session, string strField, string strOperator, string strValue)
+		{
+			session.Get("search.aspx");
+			session.Post("search.aspx", "ctl02$dropField", "", "ctl02$dropField", strField);
+			session.Post("search.aspx", "", "", "ctl02$dropComparisonOperator", strOperator, "ctl02$txtValue", strValue, "btnPerformQuery", "Search");
+			return Ids(session.Html);
+		}
+
+		[Fact]
+		public void SearchFindsByEachFieldWithinTheUsersMail()
+		{
+			WebSession bob = new WebSession("bob");
+			Assert.Equal("1", Search(bob, "[From]", "=", "alice@example.com"));
+			Assert.Equal("4", Search(bob, "[To]", "LIKE", "partner"));
+			Assert.Equal("1,2", Search(bob, "[Subject]", "LIKE", "budget"));
+			Assert.Contains("2 messages found", bob.Html);
+			Assert.Equal("3", Search(bob, "DateValue(DT)", "=", "2024-06-01"));
+			Assert.Equal("1,3", Search(bob, "[Size]", ">", "435"));
+			Assert.Equal("1", Search(bob, "[FileName]", "LIKE", "plan"));
+			Assert.Equal("", Search(bob, "[Body]", "CONTAINS", "party"));
+			Assert.Contains("needs full-text search", bob.Html);
+
+			WebSession root = new WebSession("root");
+			Assert.Equal("1", Search(root, "[Subject]", "LIKE", "budget"));
+		}
+
+		[Fact]
+		public void AccountsNeedFullAccess()
+		{
+			WebSession alice = new WebSession("alice");
+			alice.Get("accounts.aspx");
+			Assert.Equal(200, alice.Status);
+			Assert.Matches("<td>Bob Jones</td><td>bob</td><td>bob@example.com</td><td>4</td>", alice.Html);
+			WebSession bob = new WebSession("bob");
+			bob.Get("accounts.aspx");
+			Assert.Equal(401, bob.Status);
+		}
+
+		[Fact]
+		public void CalendarWritesTheChosenDateBack()
+		{
+			WebSession bob = new WebSession("bob");
+			bob.Get("calendar.aspx?showtime=false&control=ctl02$txtValue");
+			Match day = Regex.Match(bob.Html, "__doPostBack\\('Calendar1','(\\d+)'\\)\"[^>]*>15<");
+			bob.Post("calendar.aspx?showtime=false&control=ctl02$txtValue", "Calendar1", day.Groups[1].Value);
+			Assert.Contains("window.opener.DateUpdate('ctl02\\u0024txtValue', '" + new DateTime(2000, 1, 1).AddDays(int.Parse(day.Groups[1].Value)).ToShortDateString() + "')", bob.Html);
+		}
+
+		[Fact]
+		public void ErrorAndLogOffPages()
+		{
+			WebSession bob = new WebSession("bob");
+			Assert.Contains("Error: The page was not found.", bob.Get("error.aspx?stat=404"));
+			Assert.Contains("Error: An unknown error occurred.", bob.Get("error.aspx?stat=418"));
+			Assert.Contains("value=\"Close\"", bob.Get("logoff.aspx"));
+			WebSession stranger = new WebSession("nosuchuser");
+			stranger.Get("browse.aspx");
+			Assert.Equal(401, stranger.Status);
+		}
+	}
+}

@@ -11,12 +11,13 @@ web=$root/002_LANDETROJournalingASPNET/src
 attendant=$root/003_LANDETROJournalingAttendant/bin/Debug
 
 stop() {
-	for p in nginx fastcgi sqlserver; do
-		[ -f "$run/$p.pid" ] && kill "$(cat "$run/$p.pid")" 2>/dev/null || true
+	for f in "$run/nginx.pid" "$run/fastcgi.pid" "$run/sqlserver.pid" "$run/attendant.lock" /tmp/landetro-directory/slapd.pid; do
+		[ -f "$f" ] || continue
+		pid=$(cat "$f")
+		kill "$pid" 2>/dev/null || true
+		while kill -0 "$pid" 2>/dev/null; do sleep 0.1; done
+		rm -f "$f"
 	done
-	[ -f "$run/attendant.lock" ] && kill "$(cat "$run/attendant.lock")" 2>/dev/null || true
-	[ -f /tmp/landetro-directory/slapd.pid ] && kill "$(cat /tmp/landetro-directory/slapd.pid)" 2>/dev/null || true
-	sleep 1
 }
 stop
 [ "${1:-}" = "stop" ] && exit 0
@@ -31,7 +32,12 @@ mono-service -l:"$run/attendant.lock" -d:"$attendant" LANDETRO.Journaling.Attend
 for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 0.2; done
 mono "$root/examples/SampleMail/bin/Debug/SampleMailExample.exe" "$web/bin/Settings/config.mdb"
 
-(cd "$web" && exec fastcgi-mono-server4 /applications=/:"$web" /socket=tcp:127.0.0.1:9000 > "$run/fastcgi.log" 2>&1) &
+# fastcgi-mono-server4 runs from a copy whose .config keeps the .NET 1.x policy for exceptions in
+# finalizers (Mono's OleDb stubs throw from Dispose); otherwise one try of the Access back end
+# would end the whole web host.
+cp /usr/lib/mono/4.5/fastcgi-mono-server4.exe "$run/"
+printf '<?xml version="1.0" encoding="utf-8"?>\n<configuration>\n\t<dllmap dll="fpm_helper" target="libfpm_helper.so"/>\n\t<runtime><legacyUnhandledExceptionPolicy enabled="1"/></runtime>\n</configuration>\n' > "$run/fastcgi-mono-server4.exe.config"
+(cd "$web" && exec mono "$run/fastcgi-mono-server4.exe" /applications=/:"$web" /socket=tcp:127.0.0.1:9000 > "$run/fastcgi.log" 2>&1) &
 echo $! > "$run/fastcgi.pid"
 cat > "$run/nginx.conf" <<CONF
 pid $run/nginx.pid;

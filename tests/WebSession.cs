@@ -29,6 +29,11 @@ namespace LANDETRO.Journaling.Tests
 		}
 	}
 
+	[Xunit.CollectionDefinition("Web host")]
+	public class WebHostCollection : Xunit.ICollectionFixture<WebHost>
+	{
+	}
+
 	/// <summary>
 	/// Test helper: a browser session of one signed-in user. Post sends the page's form back
 	/// the way __doPostBack does, with the given fields changed.
@@ -88,29 +93,42 @@ namespace LANDETRO.Journaling.Tests
 			return form;
 		}
 
+		/// <summary>
+		/// Sends the request and follows redirects itself, signed in again as a browser does.
+		/// </summary>
 		private string Send(string strPage, string strData)
 		{
-			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:8080/" + strPage);
-			request.Headers["Authorization"] = strAuth;
-			request.CookieContainer = cookies;
-			if (strData != null)
-			{
-				request.Method = "POST";
-				request.ContentType = "application/x-www-form-urlencoded";
-				byte[] data = Encoding.UTF8.GetBytes(strData);
-				request.GetRequestStream().Write(data, 0, data.Length);
-			}
+			Uri url = new Uri("http://127.0.0.1:8080/" + strPage);
 			HttpWebResponse response;
-			try
+			while (true)
 			{
-				response = (HttpWebResponse)request.GetResponse();
-			}
-			catch (WebException ex)
-			{
-				response = (HttpWebResponse)ex.Response;
+				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+				request.Headers["Authorization"] = strAuth;
+				request.CookieContainer = cookies;
+				request.AllowAutoRedirect = false;
+				if (strData != null)
+				{
+					request.Method = "POST";
+					request.ContentType = "application/x-www-form-urlencoded";
+					byte[] data = Encoding.UTF8.GetBytes(strData);
+					request.GetRequestStream().Write(data, 0, data.Length);
+				}
+				try
+				{
+					response = (HttpWebResponse)request.GetResponse();
+				}
+				catch (WebException ex)
+				{
+					response = (HttpWebResponse)ex.Response;
+				}
+				if ((int)response.StatusCode < 300 || (int)response.StatusCode >= 400)
+					break;
+				url = new Uri(url, response.Headers["Location"]);
+				strData = null;
+				response.Close();
 			}
 			Status = (int)response.StatusCode;
-			Url = response.ResponseUri.ToString();
+			Url = url.ToString();
 			MemoryStream body = new MemoryStream();
 			response.GetResponseStream().CopyTo(body);
 			response.Close();

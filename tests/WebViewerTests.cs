@@ -6,7 +6,8 @@ using Xunit;
 
 namespace LANDETRO.Journaling.Tests
 {
-	public class WebViewerTests : IClassFixture<WebHost>
+	[Collection("Web host")]
+	public class WebViewerTests
 	{
 		private static string Ids(string html)
 		{
@@ -124,7 +125,7 @@ namespace LANDETRO.Journaling.Tests
 		public void ErrorAndLogOffPages()
 		{
 			WebSession bob = new WebSession("bob");
-			Assert.Contains("Error: The page was not found.", bob.Get("error.aspx?stat=404"));
+			Assert.Contains("Error: The page was not found.", bob.Get("nosuchpage.aspx"));
 			Assert.Contains("Error: An unknown error occurred.", bob.Get("error.aspx?stat=418"));
 			Assert.Contains("value=\"Close\"", bob.Get("logoff.aspx"));
 			WebSession stranger = new WebSession("nosuchuser");

@@ -1,7 +1,8 @@
 // Stand-in for SQL Server, not a database engine of its own: it runs the T-SQL that the
 // archiver sends (batches, stored procedures, sp_executesql) on SQLite through Mono.Data.Sqlite,
 // translating only what SQLite lacks: TOP, + between strings, CAST to datetime, (max) types,
-// OFFSET/FETCH, ISNULL, N'' literals, YEAR/MONTH/DAY, INFORMATION_SCHEMA views, and the
+// OFFSET/FETCH, ISNULL, N'' literals, YEAR/MONTH/DAY, INFORMATION_SCHEMA views (SCHEMATA lists
+// the database files), and the
 // procedure statements CREATE/DROP PROCEDURE, DECLARE, SET, EXEC and RETURN. Procedures are kept
 // in the table tsql_procedures of the same SQLite file.
 using System;
@@ -66,6 +67,7 @@ namespace SqlServerStandIn
 
 		private static bool bFunctionsRegistered = false;
 		private SqliteConnection conn;
+		private string strDataDir;
 
 		public TSqlRunner(string strFile)
 		{
@@ -81,6 +83,7 @@ namespace SqlServerStandIn
 					bFunctionsRegistered = true;
 				}
 			}
+			strDataDir = System.IO.Path.GetDirectoryName(strFile);
 			conn = new SqliteConnection("Data Source=" + strFile + ";Version=3;");
 			conn.Open();
 			Exec("PRAGMA busy_timeout = 10000");
@@ -259,7 +262,7 @@ namespace SqlServerStandIn
 		/// </summary>
 		private void RunSql(string stmt, Hashtable vars, Hashtable stringVars, ArrayList results)
 		{
-			string sql = Translate(stmt, stringVars);
+			string sql = Translate(stmt, stringVars, strDataDir);
 			SqliteCommand cmd = new SqliteCommand(sql, conn);
 			foreach (DictionaryEntry var in vars)
 			{
@@ -375,7 +378,7 @@ namespace SqlServerStandIn
 		/// <summary>
 		/// Rewrites the T-SQL that SQLite lacks into SQLite's own forms.
 		/// </summary>
-		public static string Translate(string sql, Hashtable stringVars)
+		public static string Translate(string sql, Hashtable stringVars, string strDataDir)
 		{
 			ArrayList tokens = new ArrayList();
 			for (Match m = reToken.Match(sql); m.Success; m = m.NextMatch())
@@ -422,7 +425,9 @@ namespace SqlServerStandIn
 					int iView = NextIndex(tokens, NextIndex(tokens, i));
 					string strView = ((string)tokens[iView]).ToUpper();
 					tokens.RemoveRange(i, iView - i + 1);
-					if (strView == "ROUTINES")
+					if (strView == "SCHEMATA")
+						tokens.Insert(i, Databases(strDataDir));
+					else if (strView == "ROUTINES")
 						tokens.Insert(i, "(SELECT name AS ROUTINE_NAME, 'PROCEDURE' AS ROUTINE_TYPE FROM tsql_procedures)");
 					else
 						tokens.Insert(i, "(SELECT name AS TABLE_NAME, 'BASE TABLE' AS TABLE_TYPE FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'tsql\\_%' ESCAPE '\\')");
@@ -432,6 +437,21 @@ namespace SqlServerStandIn
 			if (strLimit != null)
 				result += " LIMIT " + strLimit;
 			return result;
+		}
+
+		/// <summary>
+		/// The databases are the SQLite files of the data folder.
+		/// </summary>
+		private static string Databases(string strDataDir)
+		{
+			StringBuilder sb = new StringBuilder("(SELECT 'master' AS CATALOG_NAME");
+			foreach (string strFile in System.IO.Directory.GetFiles(strDataDir, "*.sqlite"))
+			{
+				string strName = System.IO.Path.GetFileNameWithoutExtension(strFile);
+				if (strName != "master")
+					sb.Append(" UNION ALL SELECT '" + strName.Replace("'", "''") + "'");
+			}
+			return sb.Append(")").ToString();
 		}
 
 		private static bool IsStringOperand(string tok, Hashtable stringVars)

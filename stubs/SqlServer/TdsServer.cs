@@ -1,7 +1,8 @@
 // Stand-in for SQL Server, not the product: speaks enough TDS 7.4 on a loopback port for the
 // managed SqlClient (PRELOGIN without encryption, LOGIN7 with any SQL login, SQL batches, RPC
 // calls to procedures and sp_executesql, output parameters, errors) and answers SQL Server
-// Browser requests over UDP. Statements run through TSqlRunner on SQLite.
+// Browser requests over UDP. Statements run through TSqlRunner on SQLite, one file a database
+// (the lowercased name with .sqlite) in the data folder from its setting.
 using System;
 using System.Collections;
 using System.Globalization;
@@ -18,13 +19,13 @@ namespace SqlServerStandIn
 		private const int PACKET_SIZE = 4096;
 		private TcpListener listener;
 		private UdpClient browser;
-		private string strDatabaseFile;
+		private string strDataDir;
 		private int iPort;
 
-		public TdsServer(int port, int browserPort, string databaseFile)
+		public TdsServer(int port, int browserPort, string dataDir)
 		{
 			iPort = port;
-			strDatabaseFile = Path.GetFullPath(databaseFile);
+			strDataDir = Path.GetFullPath(dataDir);
 			listener = new TcpListener(IPAddress.Loopback, port);
 			if (browserPort > 0)
 				browser = new UdpClient(new IPEndPoint(IPAddress.Loopback, browserPort));
@@ -57,7 +58,7 @@ namespace SqlServerStandIn
 			{
 				while (true)
 				{
-					Connection conn = new Connection(listener.AcceptTcpClient(), strDatabaseFile);
+					Connection conn = new Connection(listener.AcceptTcpClient(), strDataDir);
 					Thread th = new Thread(new ThreadStart(conn.Serve));
 					th.IsBackground = true;
 					th.Start();
@@ -109,15 +110,15 @@ namespace SqlServerStandIn
 		{
 			private TcpClient client;
 			private NetworkStream stream;
-			private string strDatabaseFile;
+			private string strDataDir;
 			private TSqlRunner runner;
 			private byte bPacketId = 1;
 
-			public Connection(TcpClient client, string databaseFile)
+			public Connection(TcpClient client, string dataDir)
 			{
 				this.client = client;
 				stream = client.GetStream();
-				strDatabaseFile = databaseFile;
+				strDataDir = dataDir;
 			}
 
 			public void Serve()
@@ -244,7 +245,7 @@ namespace SqlServerStandIn
 				TokenWriter w = new TokenWriter();
 				try
 				{
-					runner = new TSqlRunner(strDatabaseFile);
+					runner = new TSqlRunner(Path.Combine(strDataDir, strDatabase.ToLower() + ".sqlite"));
 				}
 				catch (Exception ex)
 				{

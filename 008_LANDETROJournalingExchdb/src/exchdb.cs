@@ -148,9 +148,8 @@ namespace LANDETRO.Journaling.Exchdb
 				int nr = 0;
 				while (!objRs.EOF)
 				{
-					// The counter is incremented before the check, so at most iBatchSize - 1
-					// messages are processed per mailbox per call; with iBatchSize 1 none are.
-					if (++nr >=iBatchSize)
+					// At most iBatchSize messages are processed per mailbox per call.
+					if (++nr > iBatchSize)
 					{
 						System.Diagnostics.Trace.WriteLine("Batch size limit reached. Ending loop", CATEGORY);
 						break;

@@ -17,8 +17,19 @@ namespace LANDETRO.Journaling.Tests
 	{
 		public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../.."));
 
+		/// <summary>
+		/// Starts slapd unless it already answers.
+		/// </summary>
 		public static void Start()
 		{
+			try
+			{
+				new System.Net.Sockets.TcpClient("127.0.0.1", 3890).Close();
+				return;
+			}
+			catch (System.Net.Sockets.SocketException)
+			{
+			}
 			Process p = Process.Start("bash", Path.Combine(Root, "stubs/Directory/start.sh"));
 			p.WaitForExit();
 			if (p.ExitCode != 0)

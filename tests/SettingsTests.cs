@@ -47,32 +47,54 @@ namespace LANDETRO.Journaling.Tests
 			Assert.Same(aset2.Exceptions[0], aset2.Exception.FindByAddress("boss@example.com").ExceptionsRow);
 		}
 
+		/// <summary>
+		/// The web form of loading and saving, through the cache: what a cached load, a load
+		/// after saving and the saved file show.
+		/// </summary>
+		public class WebFormSettings : MarshalByRefObject
+		{
+			public string[] Run()
+			{
+				System.Web.Caching.Cache cache = new System.Web.Caching.Cache();
+				ArchiveSettings aset = new ArchiveSettings();
+				DLESettings dleset = new DLESettings();
+				Global.LoadSettings(aset, dleset, cache, null);
+				string strEmail = aset.Other[0].AdminEmail;
+				try
+				{
+					aset.Other[0].AdminEmail = "changed@example.com";
+					ArchiveSettings cached = new ArchiveSettings();
+					Global.LoadSettings(cached, new DLESettings(), cache, null);
+					Global.SaveSettings(aset, dleset, cache, null);
+					ArchiveSettings reloaded = new ArchiveSettings();
+					Global.LoadSettings(reloaded, new DLESettings(), cache, null);
+					return new string[] {strEmail, cached.Other[0].AdminEmail, reloaded.Other[0].AdminEmail,
+						File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings/JSettings.xml"))};
+				}
+				finally
+				{
+					aset.Other[0].AdminEmail = strEmail;
+					Global.SaveSettings(aset, dleset, cache, null);
+				}
+			}
+		}
+
 		[Fact]
 		public void WebFormServesCachedCopyUntilSaved()
 		{
-			string strDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings");
-			System.Web.Caching.Cache cache = new System.Web.Caching.Cache();
-			ArchiveSettings aset = new ArchiveSettings();
-			DLESettings dleset = new DLESettings();
-			Global.LoadSettings(aset, dleset, cache, null);
-			string strEmail = aset.Other[0].AdminEmail;
+			// System.Web's cache takes over Mono's configuration for the rest of the process, so
+			// this runs in an application domain of its own.
+			AppDomain domain = AppDomain.CreateDomain("webform", null, AppDomain.CurrentDomain.SetupInformation);
 			try
 			{
-				aset.Other[0].AdminEmail = "changed@example.com";
-				ArchiveSettings cached = new ArchiveSettings();
-				Global.LoadSettings(cached, new DLESettings(), cache, null);
-				Assert.Equal(strEmail, cached.Other[0].AdminEmail);
-
-				Global.SaveSettings(aset, dleset, cache, null);
-				ArchiveSettings reloaded = new ArchiveSettings();
-				Global.LoadSettings(reloaded, new DLESettings(), cache, null);
-				Assert.Equal("changed@example.com", reloaded.Other[0].AdminEmail);
-				Assert.Contains("changed@example.com", File.ReadAllText(Path.Combine(strDir, "JSettings.xml")));
+				string[] seen = ((WebFormSettings)domain.CreateInstanceAndUnwrap(typeof(WebFormSettings).Assembly.FullName, typeof(WebFormSettings).FullName)).Run();
+				Assert.Equal(seen[0], seen[1]);
+				Assert.Equal("changed@example.com", seen[2]);
+				Assert.Contains("changed@example.com", seen[3]);
 			}
 			finally
 			{
-				aset.Other[0].AdminEmail = strEmail;
-				Global.SaveSettings(aset, dleset, cache, null);
+				AppDomain.Unload(domain);
 			}
 		}
 

@@ -264,10 +264,10 @@ namespace SqlServerStandIn
 		{
 			string sql = Translate(stmt, stringVars, strDataDir);
 			SqliteCommand cmd = new SqliteCommand(sql, conn);
-			foreach (DictionaryEntry var in vars)
+			foreach (DictionaryEntry variable in vars)
 			{
-				if (Regex.IsMatch(sql, Regex.Escape((string)var.Key) + @"\b", RegexOptions.IgnoreCase))
-					cmd.Parameters.Add(new SqliteParameter((string)var.Key, ToSqlite(var.Value)));
+				if (Regex.IsMatch(sql, Regex.Escape((string)variable.Key) + @"\b", RegexOptions.IgnoreCase))
+					cmd.Parameters.Add(new SqliteParameter((string)variable.Key, ToSqlite(variable.Value)));
 			}
 			SqliteDataReader reader = null;
 			try
@@ -530,12 +530,23 @@ namespace SqlServerStandIn
 			return DateTime.Parse(Convert.ToString(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 		}
 
+		/// <summary>
+		/// YEAR, MONTH or DAY of a date, as T-SQL returns them; null stays null.
+		/// </summary>
+		private static object DatePart(object value, string strPart)
+		{
+			if (value == null || value is DBNull)
+				return DBNull.Value;
+			DateTime dt = ParseDate(value);
+			return (long)(strPart == "Year" ? dt.Year : strPart == "Month" ? dt.Month : dt.Day);
+		}
+
 		[SqliteFunction(Name = "YEAR", Arguments = 1, FuncType = FunctionType.Scalar)]
 		public class YearFunction : SqliteFunction
 		{
 			public override object Invoke(object[] args)
 			{
-				return args[0] == null || args[0] is DBNull ? (object)DBNull.Value : (long)ParseDate(args[0]).Year;
+				return DatePart(args[0], "Year");
 			}
 		}
 
@@ -544,7 +555,7 @@ namespace SqlServerStandIn
 		{
 			public override object Invoke(object[] args)
 			{
-				return args[0] == null || args[0] is DBNull ? (object)DBNull.Value : (long)ParseDate(args[0]).Month;
+				return DatePart(args[0], "Month");
 			}
 		}
 
@@ -553,7 +564,7 @@ namespace SqlServerStandIn
 		{
 			public override object Invoke(object[] args)
 			{
-				return args[0] == null || args[0] is DBNull ? (object)DBNull.Value : (long)ParseDate(args[0]).Day;
+				return DatePart(args[0], "Day");
 			}
 		}
 

@@ -23,12 +23,20 @@ namespace LANDETRO.WebComponents.aspnetTREE
 
 		public TreeNode AddNode(string strText, string strKey, bool bExpanded, string strImage)
 		{
+			return Add(Controls, strText, strKey, bExpanded, strImage);
+		}
+
+		/// <summary>
+		/// Adds a new node to the child controls of a node or of the tree.
+		/// </summary>
+		internal static TreeNode Add(ControlCollection parent, string strText, string strKey, bool bExpanded, string strImage)
+		{
 			TreeNode node = new TreeNode();
 			node.Text = strText;
 			node.Key = strKey;
 			node.Expanded = bExpanded;
 			node.Image = strImage;
-			Controls.Add(node);
+			parent.Add(node);
 			return node;
 		}
 

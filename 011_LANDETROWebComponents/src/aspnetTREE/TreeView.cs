@@ -22,13 +22,7 @@ namespace LANDETRO.WebComponents.aspnetTREE
 
 		public TreeNode AddNode(string strText, string strKey, bool bExpanded, string strImage)
 		{
-			TreeNode node = new TreeNode();
-			node.Text = strText;
-			node.Key = strKey;
-			node.Expanded = bExpanded;
-			node.Image = strImage;
-			Controls.Add(node);
-			return node;
+			return TreeNode.Add(Controls, strText, strKey, bExpanded, strImage);
 		}
 
 		/// <summary>

@@ -97,6 +97,13 @@ namespace LANDETRO.Journaling.Tests
 
 			WebSession root = new WebSession("root");
 			Assert.Equal("1", Search(root, "[Subject]", "LIKE", "budget"));
+
+			// Eleven reports: ten on the first page, the oldest on the second.
+			Assert.Equal(10, Search(bob, "[Subject]", "LIKE", "weekly report").Split(',').Length);
+			Assert.Contains("11 messages found", bob.Html);
+			Match page2 = Regex.Match(bob.Html, "__doPostBack\\(&#39;([^&]*butNav)&#39;,&#39;&#39;\\)\">2<");
+			bob.Post("search.aspx", page2.Groups[1].Value, "");
+			Assert.Equal("11", Ids(bob.Html));
 		}
 
 		[Fact]
@@ -105,7 +112,7 @@ namespace LANDETRO.Journaling.Tests
 			WebSession alice = new WebSession("alice");
 			alice.Get("accounts.aspx");
 			Assert.Equal(200, alice.Status);
-			Assert.Matches("<td>Bob Jones</td><td>bob</td><td>bob@example.com</td><td>4</td>", alice.Html);
+			Assert.Matches("<td>Bob Jones</td><td>bob</td><td>bob@example.com</td><td>15</td>", alice.Html);
 			WebSession bob = new WebSession("bob");
 			bob.Get("accounts.aspx");
 			Assert.Equal(401, bob.Status);

@@ -52,7 +52,8 @@ http {
 		listen 127.0.0.1:8080;
 		root $web;
 		rewrite ^/$ /browse.aspx last;
-		rewrite ^/(?i)administration/?$ /Administration/default.aspx last;
+		rewrite ^(/(?i)administration)$ \$1/ redirect;
+		rewrite ^/(?i)administration/$ /Administration/default.aspx last;
 		location ~* \.(css|gif)$ { }
 		location / {
 			include /etc/nginx/fastcgi_params;

@@ -48,6 +48,7 @@ namespace LANDETRO.Journaling.Tests
 		public void DatabaseTabFindsServersAndDatabasesAndUpgradesTheTables()
 		{
 			WebSession root = Tab(1);
+			Assert.Contains("function FileUpdate", root.Html);
 			root.Post(PAGE, "ctlWizardStep1$butServerList", "");
 			Assert.Contains("<option value=\"127.0.0.1,14330\">", root.Html);
 			root.Post(PAGE, "ctlWizardStep1$lstSQLServers", "", "ctlWizardStep1$lstSQLServers", "127.0.0.1,14330");
@@ -65,6 +66,8 @@ namespace LANDETRO.Journaling.Tests
 			conn.Close();
 
 			root.Post(PAGE, "ctlWizardStep1$lstDbType", "", "ctlWizardStep1$lstDbType", "0");
+			root.Post(PAGE, "", "", "ctlWizardStep1$textMDBFile", "/tmp/none.mdb", "ctlWizardStep1$butTest", "Test");
+			Assert.Equal("The database file does not exist; it can be created.", Text(root, "ctlWizardStep1_txtTestResult"));
 			root.Post(PAGE, "", "", "ctlWizardStep1$textMDBFile", "/etc/hostname", "ctlWizardStep1$butTest", "Test");
 			// OleDb cannot be had here: the test ends on the error page.
 			Assert.Contains("error.aspx?stat=500", root.Url);
@@ -111,15 +114,15 @@ namespace LANDETRO.Journaling.Tests
 		public void FileBrowserHandsTheChosenFileBack()
 		{
 			WebSession root = new WebSession("root");
-			root.Get("Administration/MDBBrowse.aspx");
-			root.Post("Administration/MDBBrowse.aspx", "ctlBrowse$tvFiles", "e0.0");
+			root.Get("Administration/mdbbrowse.aspx");
+			root.Post("Administration/mdbbrowse.aspx", "ctlBrowse$tvFiles", "e0.0");
 			string strEtc = Regex.Match(root.Html, "'(s[0-9.]+)'\\)\">etc<").Groups[1].Value;
-			root.Post("Administration/MDBBrowse.aspx", "ctlBrowse$tvFiles", "e" + strEtc.Substring(1));
+			root.Post("Administration/mdbbrowse.aspx", "ctlBrowse$tvFiles", "e" + strEtc.Substring(1));
 			string strFile = Regex.Match(root.Html, "'(s[0-9.]+)'\\)\">hostname<").Groups[1].Value;
 			Assert.Contains("value=\"OK\" disabled=\"disabled\" id=\"btnOK\"", root.Html);
-			root.Post("Administration/MDBBrowse.aspx", "ctlBrowse$tvFiles", strFile);
+			root.Post("Administration/mdbbrowse.aspx", "ctlBrowse$tvFiles", strFile);
 			Assert.Equal("/etc/hostname", Text(root, "txtFileName"));
-			root.Post("Administration/MDBBrowse.aspx", "", "", "btnOK", "OK");
+			root.Post("Administration/mdbbrowse.aspx", "", "", "btnOK", "OK");
 			Assert.Contains("window.opener.FileUpdate('/etc/hostname')", root.Html);
 		}
 	}

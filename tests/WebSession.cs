@@ -45,6 +45,7 @@ namespace LANDETRO.Journaling.Tests
 		public string Html = "";
 		public string Url = "";
 		public int Status;
+		public string Challenge;
 		public byte[] Body;
 
 		public WebSession(string strUser)
@@ -128,6 +129,7 @@ namespace LANDETRO.Journaling.Tests
 				response.Close();
 			}
 			Status = (int)response.StatusCode;
+			Challenge = response.Headers["WWW-Authenticate"];
 			Url = url.ToString();
 			MemoryStream body = new MemoryStream();
 			response.GetResponseStream().CopyTo(body);

@@ -27,14 +27,37 @@ namespace LANDETRO.Journaling.Tests
 			Assert.DoesNotContain("ddlAccounts", bob.Html);
 			MatchCollection topics = Regex.Matches(bob.Html, "__doPostBack\\(&#39;([^&]*lnkTopic)&#39;,&#39;&#39;\\)\">Budget 2024<");
 			bob.Post("browse.aspx", topics[0].Groups[1].Value, "");
+			Assert.DoesNotContain("type=\"text\"", bob.Html);
 			Match reply = Regex.Match(bob.Html, "__doPostBack\\('([^']*tvMessages)','(s[0-9.]+)'\\)\">RE: Budget 2024<");
 			Assert.Equal("s0.0", reply.Groups[2].Value);
+			// Collapsing and expanding the tree keeps its one header row of five columns.
+			bob.Post("browse.aspx", reply.Groups[1].Value, "e0");
+			bob.Post("browse.aspx", reply.Groups[1].Value, "e0");
+			Assert.Contains("RE: Budget 2024", bob.Html);
+			Assert.Equal(5, Regex.Matches(Regex.Match(bob.Html, "<tr class=\"TreeHeader\">.*?</tr>").Value, "<th").Count);
 			bob.Post("browse.aspx", reply.Groups[1].Value, reply.Groups[2].Value);
 			Assert.EndsWith("message.aspx?ID=2", bob.Url);
 
 			WebSession alice = new WebSession("alice");
 			alice.Get("browse.aspx");
 			Assert.Contains("<option value=\"bob\">Bob Jones</option>", alice.Html);
+		}
+
+		[Fact]
+		public void ChangeLoginAsksAgainAndLetsAnotherUserIn()
+		{
+			WebSession bob = new WebSession("bob");
+			bob.Get("browse.aspx");
+			bob.Post("browse.aspx", "butLoginChange", "");
+			Assert.EndsWith("browse.aspx?LogOff=bob", bob.Url);
+			Assert.Equal(401, bob.Status);
+			Assert.Equal("Basic realm=\"MailArchiver\"", bob.Challenge);
+			Assert.Equal("Signing in as another user failed.", bob.Html);
+
+			WebSession alice = new WebSession("alice");
+			alice.Get("browse.aspx?LogOff=bob");
+			Assert.EndsWith("/browse.aspx", alice.Url);
+			Assert.Contains("alice@example.com", alice.Html);
 		}
 
 		[Fact]
@@ -61,7 +84,9 @@ namespace LANDETRO.Journaling.Tests
 			string html = bob.Get("body.aspx?ID=3");
 			Assert.Contains("Come along!", html);
 			Assert.DoesNotContain("<script", html);
+			Assert.DoesNotContain("alert", html);
 			Assert.StartsWith("<PRE>Hello Bob,", bob.Get("body.aspx?ID=1"));
+			Assert.Contains("&amp; Co, see you.", bob.Html);
 		}
 
 		[Fact]

@@ -1,6 +1,8 @@
 // Stand-in for the ScriptRemoveLib COM component, not it: CleanString removes scripts, event
 // handlers, javascript: links and other active content from an HTML body by handing it to
-// HtmlSanitizer, and reports whether anything was removed.
+// HtmlSanitizer, and reports whether anything was removed. The content of the elements it drops
+// is kept, so that text (a plain-text body with "<name@host>" in it) survives; that of scripts
+// and styles goes with them.
 using System;
 using Ganss.Xss;
 
@@ -30,6 +32,14 @@ namespace ScriptRemoveLib
 		public void Initialize(string path)
 		{
 			sanitizer = new HtmlSanitizer();
+			sanitizer.KeepChildNodes = true;
+			sanitizer.RemovingTag += new EventHandler<RemovingTagEventArgs>(OnRemovingTag);
+		}
+
+		private void OnRemovingTag(object sender, RemovingTagEventArgs e)
+		{
+			if (e.Tag.LocalName == "script" || e.Tag.LocalName == "style")
+				e.Tag.TextContent = "";
 		}
 
 		public bool CleanString(string text, SEC level, string options)

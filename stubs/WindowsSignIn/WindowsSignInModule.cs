@@ -1,7 +1,8 @@
 // Stand-in for IIS's integrated Windows sign-in, not it: there is no password check. The user
 // name given at the browser's Basic prompt (a "DOMAIN\" prefix is dropped) becomes the
 // request's WindowsPrincipal for that local account; Mono maps it to the Unix account, and
-// root is the administrator. Without a name, or with an unknown one, the answer is 401.
+// root is the administrator. Without a name, or with an unknown one, the answer is 401. As in
+// IIS, every 401 answer, the pages' own too, carries the Basic challenge, so the browser asks again.
 using System;
 using System.Security.Principal;
 using System.Text;
@@ -14,6 +15,7 @@ namespace WindowsSignIn
 		public void Init(HttpApplication application)
 		{
 			application.AuthenticateRequest += new EventHandler(OnAuthenticateRequest);
+			application.EndRequest += new EventHandler(OnEndRequest);
 		}
 
 		public void Dispose()
@@ -38,8 +40,14 @@ namespace WindowsSignIn
 				}
 			}
 			application.Response.StatusCode = 401;
-			application.Response.AddHeader("WWW-Authenticate", "Basic realm=\"MailArchiver\"");
 			application.CompleteRequest();
+		}
+
+		private void OnEndRequest(object sender, EventArgs e)
+		{
+			HttpResponse response = ((HttpApplication)sender).Response;
+			if (response.StatusCode == 401)
+				response.AddHeader("WWW-Authenticate", "Basic realm=\"MailArchiver\"");
 		}
 	}
 }

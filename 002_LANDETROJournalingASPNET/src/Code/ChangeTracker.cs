@@ -130,7 +130,7 @@ namespace LANDETRO.Journaling.ASPNET.Code
 			// Each listed name adds the first element with that name to the client array
 			// changesarray.
 			foreach(string ctrl in this.list)
-				this.Page.RegisterArrayDeclaration("changesarray","document.getElementsByName('"+ctrl+"')(0)");
+				this.Page.RegisterArrayDeclaration("changesarray","document.getElementsByName('"+ctrl+"')[0]");
 
 			// Handlers are attached only when the tracker is active and the list is not empty. An
 			// inactive tracker still emits MakeDirty.

@@ -44,7 +44,7 @@ namespace LANDETRO.Journaling.ASPNET.Code
 			string strScript;
 			strScript = @"
 			<SCRIPT language=""javascript"">
-			document.getElementsByName('"+this.ctrl+@"')(0).focus();
+			document.getElementsByName('"+this.ctrl+@"')[0].focus();
 			window.scrollBy(0,10);
 			</SCRIPT>";
 			this.Page.RegisterStartupScript("focus",strScript);

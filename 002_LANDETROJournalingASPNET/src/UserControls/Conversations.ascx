@@ -13,7 +13,7 @@
 <tree:TreeView id="tvMessages" runat="server" Width="100%" /></EditItemTemplate>
 <FooterTemplate><uc:NumericPager id="ctlPager" runat="server" PageCount="<%# dgThreads.PageCount %>" CurrentPage="<%# dgThreads.CurrentPageIndex %>" /></FooterTemplate>
 </asp:TemplateColumn>
-<asp:BoundColumn DataField="Count" HeaderText="Messages" />
-<asp:BoundColumn DataField="LastDate" HeaderText="Last message" DataFormatString="{0:g}" />
+<asp:BoundColumn DataField="Count" HeaderText="Messages" ReadOnly="True" />
+<asp:BoundColumn DataField="LastDate" HeaderText="Last message" DataFormatString="{0:g}" ReadOnly="True" />
 </Columns>
 </asp:DataGrid>

@@ -244,7 +244,7 @@ namespace LANDETRO.Journaling.ASPNET.UserControls
 		private void QueryField_Load(object sender, System.EventArgs e)
 		{
 			// Specify javascript function that will be called by calendar.aspx when a date is available
-			string javascript =  "\r\n\t\t\t\t<SCRIPT language=\"javascript\">\r\n\t\t\t\tfunction DateUpdate(dateControl, newValue)\r\n\t\t\t\t{\r\n\t\t\t\t\tdocument.getElementsByName(dateControl)(0).value=newValue;\r\n\t\t\t\t}\r\n\t\t\t\t</SCRIPT>\r\n\t\t\t\t";
+			string javascript =  "\r\n\t\t\t\t<SCRIPT language=\"javascript\">\r\n\t\t\t\tfunction DateUpdate(dateControl, newValue)\r\n\t\t\t\t{\r\n\t\t\t\t\tdocument.getElementsByName(dateControl)[0].value=newValue;\r\n\t\t\t\t}\r\n\t\t\t\t</SCRIPT>\r\n\t\t\t\t";
 			// Registered under a fixed key, so several QueryField rows on one page emit the script
 			// only once.
 			Page.RegisterClientScriptBlock("DateUpdate", javascript);

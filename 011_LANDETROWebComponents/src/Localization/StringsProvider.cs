@@ -10,7 +10,8 @@ namespace LANDETRO.WebComponents.Localization
 	/// <summary>
 	/// Hands out a page's or user control's localized strings, following the UI culture. The
 	/// string for a control is named after the page or control file, the control's ID and the
-	/// key: "browse.ddlAccounts.All"; without a control, "browse.AuthFail". It renders nothing.
+	/// key: "browse.ddlAccounts.All"; without a control, or for the page itself,
+	/// "browse.AuthFail". It renders nothing.
 	/// </summary>
 	public class StringsProvider : Control, ISupportInitialize
 	{
@@ -30,7 +31,7 @@ namespace LANDETRO.WebComponents.Localization
 		public string GetString(Control control, string strKey)
 		{
 			string strName = Path.GetFileNameWithoutExtension(TemplateControl.AppRelativeVirtualPath) + ".";
-			if (control != null && control.ID != null)
+			if (control != null && control.ID != null && !(control is Page))
 				strName += control.ID + ".";
 			strName += strKey;
 			string str = rmStrings.GetString(strName, CultureInfo.CurrentUICulture);

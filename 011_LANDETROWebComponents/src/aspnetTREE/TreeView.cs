@@ -9,8 +9,9 @@ namespace LANDETRO.WebComponents.aspnetTREE
 	/// <summary>
 	/// A tree of nodes with optional header columns. Clicking a node's sign expands or collapses
 	/// it (TreeNodeExpanded is raised when it opens); clicking its text raises
-	/// SelectedNodeChanged. The nodes are kept in view state, so they survive postbacks. Node text
-	/// and column values are written as given: the caller encodes them.
+	/// SelectedNodeChanged. The nodes are kept in view state, so they survive postbacks; the
+	/// header columns are not, so the caller adds them on every request. Node text and column
+	/// values are written as given: the caller encodes them.
 	/// </summary>
 	public class TreeView : WebControl, IPostBackEventHandler
 	{
@@ -96,7 +97,7 @@ namespace LANDETRO.WebComponents.aspnetTREE
 			ArrayList nodes = new ArrayList();
 			foreach (TreeNode node in Controls)
 				nodes.Add(node.Save());
-			return new object[] {base.SaveViewState(), nodes, alHeaders, TreeColumnText};
+			return new object[] {base.SaveViewState(), nodes};
 		}
 
 		protected override void LoadViewState(object savedState)
@@ -106,8 +107,6 @@ namespace LANDETRO.WebComponents.aspnetTREE
 			Controls.Clear();
 			foreach (object node in (ArrayList)state[1])
 				Controls.Add(TreeNode.Load(node));
-			alHeaders = (ArrayList)state[2];
-			TreeColumnText = (string)state[3];
 		}
 
 		/// <summary>

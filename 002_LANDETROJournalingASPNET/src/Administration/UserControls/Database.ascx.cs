@@ -49,6 +49,15 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 		#region Page events
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+			string strBrowse = @"
+			<SCRIPT language=""javascript"">
+			function FileUpdate(newFile)
+			{
+				document.getElementsByName('" + textMDBFile.UniqueID + @"')[0].value=newFile;
+			}
+			</SCRIPT>
+			";
+			this.Page.RegisterClientScriptBlock("FileUpdate", strBrowse);
 		}
 		protected override void OnInit(EventArgs e)
 		{
@@ -127,15 +136,6 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 
 			butBrowse.Attributes.Add("onclick", "window.open(\"mdbbrowse.aspx\", \"_blank\", \"top=100, left=100, height=500, width=462, toolbar=no, status=yes\"); return false");
 			butBrowse.Value = StringsProvider1.GetString(butBrowse, "");
-			string strBrowse = @"
-			<SCRIPT language=""javascript"">
-			function FileUpdate(newFile)
-			{
-				document.getElementsByName('" + textMDBFile.UniqueID + @"')(0).value=newFile;
-			}
-			</SCRIPT>
-			";
-			this.Page.RegisterClientScriptBlock("FileUpdate", strBrowse);
 
 			// hide browse button depending the tool only looks for SQL Server
 			butDBList.Visible = false;

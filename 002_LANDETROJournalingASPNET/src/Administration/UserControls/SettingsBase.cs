@@ -604,7 +604,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 			}
 			string sScript = @"
 			<SCRIPT language=""javascript"">
-			window.navigate('#" + evClick.Node.UniqueID + @"');
+			window.location.assign('#" + evClick.Node.UniqueID + @"');
 			</SCRIPT>";
 			//register startup script to navigate to the node's anchor
 			Page.RegisterStartupScript("treenavigate", sScript);
@@ -630,7 +630,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 			
 			string sScript = @"
 			<SCRIPT language=""javascript"">
-			window.navigate('#" + evClick.Node.UniqueID + @"');
+			window.location.assign('#" + evClick.Node.UniqueID + @"');
 			</SCRIPT>";
 			//register startup script to navigate to the node's anchor
 			Page.RegisterStartupScript("treenavigate", sScript);

@@ -104,10 +104,10 @@ namespace productInfo
                 string[] folderContents = Directory.GetFiles((productRootPath + "\\ASPNET"), "*.config");
                 for (int i = 0; i < folderContents.Length; i++)
                 {
-                    int seperator = folderContents[i].LastIndexOf("\\");
-                    // LastIndexOf leaves the separator on the name, so filename starts with a
-                    // backslash; the doubled backslash in the destination path is tolerated by
-                    // File.Copy.
+                    int seperator = folderContents[i].LastIndexOf(Path.DirectorySeparatorChar);
+                    // LastIndexOf leaves the separator on the name, so filename starts with the
+                    // directory separator; the doubled separator in the destination path is
+                    // tolerated by File.Copy.
                     string filename = folderContents[i].Substring(seperator, folderContents[i].Length - seperator);
                     File.Copy(folderContents[i], productRootPath + "\\" + supportFolder + "\\config\\ASPNET\\" + filename, true);
                     filesCopied += "<file>" + folderContents[i] + "</file>";
@@ -118,7 +118,7 @@ namespace productInfo
                 for (int i = 0; i < folderContents.Length; i++)
                 {
 
-                    int seperator = folderContents[i].LastIndexOf("\\");
+                    int seperator = folderContents[i].LastIndexOf(Path.DirectorySeparatorChar);
                     string filename = folderContents[i].Substring(seperator, folderContents[i].Length - seperator);
                     File.Copy(folderContents[i], productRootPath + "\\" + supportFolder + "\\config\\Attendant\\" + filename, true);
                     filesCopied += "<file>" + folderContents[i] + "</file>";
@@ -129,7 +129,7 @@ namespace productInfo
                 folderContents = Directory.GetFiles((productRootPath + "\\Attendant\\Plugins"), "*.config");
                 for (int i = 0; i < folderContents.Length; i++)
                 {
-                    int seperator = folderContents[i].LastIndexOf("\\");
+                    int seperator = folderContents[i].LastIndexOf(Path.DirectorySeparatorChar);
                     string filename = folderContents[i].Substring(seperator, folderContents[i].Length - seperator);
                     File.Copy(folderContents[i], productRootPath + "\\" + supportFolder + "\\config\\Attendant\\Plugins\\" + filename, true);
                     filesCopied += "<file>" + folderContents[i] + "</file>";
@@ -146,7 +146,7 @@ namespace productInfo
                 string[] folderContents = Directory.GetFiles((productRootPath + "\\DebugLogs"));
                 for (int i = 0; i < folderContents.Length; i++)
                 {
-                    int seperator = folderContents[i].LastIndexOf("\\");
+                    int seperator = folderContents[i].LastIndexOf(Path.DirectorySeparatorChar);
                     string filename = folderContents[i].Substring(seperator, folderContents[i].Length - seperator);
                     File.Copy(folderContents[i], productRootPath + "\\" + supportFolder + "\\debug\\" + filename, true);
                     filesCopied += "<file>" + folderContents[i] + "</file>";
@@ -163,11 +163,9 @@ namespace productInfo
                 string[] folderContents = Directory.GetFiles((productRootPath + "\\Settings"));
                 for (int i = 0; i < folderContents.Length; i++)
                 {
-                    int seperator = folderContents[i].LastIndexOf("\\");
+                    int seperator = folderContents[i].LastIndexOf(Path.DirectorySeparatorChar);
                     string filename = folderContents[i].Substring(seperator, folderContents[i].Length - seperator);
-                    // "settings" is created but "Settings" is the copy target; this only lines up
-                    // because Windows paths are case-insensitive.
-                    File.Copy(folderContents[i], productRootPath + "\\" + supportFolder + "\\Settings\\" + filename, true);
+                    File.Copy(folderContents[i], productRootPath + "\\" + supportFolder + "\\settings\\" + filename, true);
                     filesCopied += "<file>" + folderContents[i] + "</file>";
                 }
             }

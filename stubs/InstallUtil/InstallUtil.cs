@@ -1,5 +1,6 @@
-// Stand-in for installutil, not it: Mono's installutil (and Mono's InstallContext) hand no
-// command line parameters to the installers, which read all their settings from them. This one
+// Stand-in for installutil, not it: the installers read all their settings from
+// Context.Parameters, and Mono's InstallContext keeps the slash and lower-cases the name of each
+// argument ("/A=1" becomes "/a" = "true"), so they find none of them. This one
 // loads the assembly, runs each [RunInstaller(true)] installer's Install and then Commit, with
 // every /name=value argument in Context.Parameters; a failed Install rolls back the others.
 // Usage: InstallUtil.exe /name=value ... assembly

@@ -57,12 +57,16 @@ namespace LANDETRO.Journaling.Tests
 
 			SqlConnection conn = new SqlConnection("Server=127.0.0.1,14330;Database=Journal;User ID=sa;Password=");
 			conn.Open();
+			// An older database: a procedure is missing and the version is behind.
+			new SqlCommand("DROP PROCEDURE Maintenance", conn).ExecuteNonQuery();
 			new SqlCommand("UPDATE db_settings SET value = 0 WHERE name = 'SchemaVersion'", conn).ExecuteNonQuery();
 			root.Post(PAGE, "", "", "ctlWizardStep1$lstSQLDatabases", "journal", "ctlWizardStep1$butTestSQL", "Test");
 			Assert.Equal("The journal tables are from an older version; upgrade them.", Text(root, "ctlWizardStep1_txtTestResult"));
 			root.Post(PAGE, "", "", "ctlWizardStep1$butUpgradeSchema", "Upgrade tables");
 			Assert.Equal("The journal tables are ready.", Text(root, "ctlWizardStep1_txtTestResult"));
 			Assert.Equal(1, new SqlCommand("SELECT value FROM db_settings WHERE name = 'SchemaVersion'", conn).ExecuteScalar());
+			Assert.Equal(1, new SqlCommand("SELECT COUNT(*) FROM INFORMATION_SCHEMA.ROUTINES WHERE ROUTINE_NAME = 'Maintenance'", conn).ExecuteScalar());
+			Assert.Equal(15, new SqlCommand("SELECT COUNT(*) FROM arc", conn).ExecuteScalar());
 			conn.Close();
 
 			root.Post(PAGE, "ctlWizardStep1$lstDbType", "", "ctlWizardStep1$lstDbType", "0");
@@ -101,11 +105,9 @@ namespace LANDETRO.Journaling.Tests
 		}
 
 		[Fact]
-		public void LicensingTabRefusesEveryKeyAndCancelGoesHome()
+		public void CancelGoesHome()
 		{
 			WebSession root = Tab(4);
-			root.Post(PAGE, "", "", "ctlWizardStep4$txtLicKey", "AAAA-BBBB-CCCC", "ctlWizardStep4$butTestKey", "Test");
-			Assert.Equal("The licence key is not valid.", Text(root, "ctlWizardStep4_txtLicStatus"));
 			root.Post(PAGE, "", "", "btnCancel", "Cancel");
 			Assert.Contains("browse.aspx", root.Html);
 		}

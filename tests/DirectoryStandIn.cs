@@ -49,7 +49,7 @@ namespace LANDETRO.Journaling.Tests
 			Hashtable props = new Hashtable();
 			props["name"] = "secure";
 			BinaryClientFormatterSinkProvider formatter = new BinaryClientFormatterSinkProvider();
-			formatter.Next = new SecurityClientChannelSinkProvider();
+			formatter.Next = new SecurityClientChannelSinkProvider(props, null);
 			TcpClientChannel channel = new TcpClientChannel(props, formatter);
 			ChannelServices.RegisterChannel(channel, false);
 			return channel;

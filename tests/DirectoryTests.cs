@@ -52,7 +52,7 @@ namespace LANDETRO.Journaling.Tests
 			try
 			{
 				ADException ex = Assert.Throws<ADException>(delegate { new Exchange().GetAccounts(); });
-				Assert.Equal("CONNECTIONFAILED", ex.Code);
+				Assert.StartsWith("The directory service could not be reached: ", ex.GetLocalizedMessage());
 			}
 			finally
 			{

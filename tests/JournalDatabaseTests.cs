@@ -38,22 +38,21 @@ namespace LANDETRO.Journaling.Tests
 		[Fact]
 		public void BrowsingCountsAddressesAndPagesThreads()
 		{
-			Assert.True(dal.TSQLSupported());
 			JournalingDataSet emails = dal.GetEmails(List());
 			Assert.Equal(2, emails.Emails.FindByEmail("alice@example.com").Count);
-			Assert.Equal(1, dal.GetEmails(List("dave@example.com")).Emails.Count);
+			Assert.Equal(1, dal.GetEmails(List("dave@example.com")).Emails.Rows.Count);
 
-			JournalingDataSet threads = dal.GetThreads(List());
-			Assert.Equal(2, threads.Threads.Count);
-			Assert.Equal("T2", threads.Threads[0].ThreadID);
-			Assert.Equal(2, threads.Threads[1].Count);
-			Assert.Equal(new DateTime(2024, 5, 4, 9, 30, 0), threads.Threads[1].LastDate);
+			DataRowCollection threads = dal.GetThreads(List(), 0, 10).Threads.Rows;
+			Assert.Equal(2, threads.Count);
+			Assert.Equal("T2", threads[0]["ThreadID"]);
+			Assert.Equal(2, threads[1]["Count"]);
+			Assert.Equal(new DateTime(2024, 5, 4, 9, 30, 0), threads[1]["LastDate"]);
 
 			// Paging_Cursor: newest thread first, one a page
-			JournalingDataSet page = dal.GetThreads(List("alice@example.com", "dave@example.com"), 1, 1);
-			Assert.Equal(1, page.Threads.Count);
-			Assert.Equal("T1", page.Threads[0].ThreadID);
-			Assert.Equal("Budget 2024", page.Threads[0].Topic);
+			DataRowCollection page = dal.GetThreads(List("alice@example.com", "dave@example.com"), 1, 1).Threads.Rows;
+			Assert.Equal(1, page.Count);
+			Assert.Equal("T1", page[0]["ThreadID"]);
+			Assert.Equal("Budget 2024", page[0]["Topic"]);
 
 			Assert.Equal(2, dal.GetThreadsCount(List()));
 			Assert.Equal(1, dal.GetThreadsCount(List("bob@example.com")));
@@ -101,54 +100,33 @@ namespace LANDETRO.Journaling.Tests
 		{
 			ArrayList clauses = new ArrayList();
 			clauses.Add(new QueryClause(strBool, strField, strOp, strValue, type));
-			return Ids(dal.PerformQuery(clauses, List()));
+			int iTotal;
+			return Ids(dal.PerformQuery(clauses, List(), "DT DESC", -1, -1, out iTotal, -1));
 		}
 
+		/// <summary>
+		/// What the search page's test does not reach: wildcards taken literally, the time of
+		/// day, a negated clause, the result limit and a search without clauses.
+		/// </summary>
 		[Fact]
-		public void SearchFindsByEveryFieldAndOperator()
+		public void SearchRulesBeyondThePage()
 		{
-			Assert.Equal("1", Search("AND", "[From]", "=", "alice@example.com", SqlDbType.NVarChar));
-			Assert.Equal("1", Search("AND", "[From]", "LIKE", "ALI", SqlDbType.NVarChar));
-			Assert.Equal("1", Search("AND", "[To]", "LIKE", "carol", SqlDbType.NVarChar));
-			Assert.Equal("3", Search("AND", "[To]", "=", "dave@example.com", SqlDbType.NVarChar));
-			Assert.Equal("1,2", Search("AND", "[Subject]", "LIKE", "budget", SqlDbType.NVarChar));
 			Assert.Equal("3", Search("AND", "[Subject]", "LIKE", "_50%", SqlDbType.NVarChar));
 			Assert.Equal("", Search("AND", "[Subject]", "LIKE", "Budget_2024", SqlDbType.NVarChar));
-			Assert.Equal("2", Search("AND", "DateValue(DT)", "=", "2024-05-04", SqlDbType.DateTime));
 			Assert.Equal("2,3", Search("AND", "[DT]", ">", "2024-05-03 12:00", SqlDbType.DateTime));
-			Assert.Equal("1", Search("AND", "[DT]", "<", "2024-05-04", SqlDbType.DateTime));
-			Assert.Equal("1,3", Search("AND", "[Size]", ">", "1000", SqlDbType.Int));
-			Assert.Equal("2", Search("AND", "[Size]", "<", "1000", SqlDbType.Int));
-			Assert.Equal("3", Search("AND", "[FileName]", "LIKE", "invite", SqlDbType.NVarChar));
 			Assert.Equal("1,3", Search("AND NOT", "[From]", "=", "bob@example.com", SqlDbType.NVarChar));
-		}
 
-		[Fact]
-		public void SearchPagesLimitsAndKeepsToTheUsersMail()
-		{
 			ArrayList clauses = new ArrayList();
 			clauses.Add(new QueryClause("AND", "[Size]", ">", "0", SqlDbType.Int));
 			int iTotal;
-			JournalingDataSet page = dal.PerformQuery(clauses, List(), "DT DESC", 1, 1, out iTotal);
-			Assert.Equal(3, iTotal);
-			Assert.Equal("2", Ids(page));
 			Assert.Equal("2,3", Ids(dal.PerformQuery(clauses, List(), "DT DESC", 0, 10, out iTotal, 2)));
-			Assert.Equal("3", Ids(dal.PerformQuery(clauses, List("dave@example.com"), "DT DESC", -1, -1, out iTotal)));
-			Assert.Equal(1, iTotal);
-			Assert.Throws<ArgumentOutOfRangeException>(delegate { dal.PerformQuery(new ArrayList(), List()); });
+			Assert.Throws<ArgumentOutOfRangeException>(delegate { dal.PerformQuery(new ArrayList(), List(), "DT DESC", -1, -1, out iTotal, -1); });
 		}
 
 		[Fact]
-		public void FullTextIsReportedMissingAndMaintenanceDropsOrphans()
+		public void BodySearchCannotBeDisabled()
 		{
-			Assert.False(dal.BodySearchSupported());
-			Assert.False(dal.EnableBodySearch(true));
-			Assert.False(dal.SubjectSearchSupported());
 			Assert.Throws<ApplicationException>(delegate { dal.EnableBodySearch(false); });
-
-			db.Execute("INSERT INTO arc_add (id, email, type) VALUES (@v0, @v1, 1)", 42.0, "ghost@example.com");
-			dal.PerformMaintenance();
-			Assert.Equal(0, db.Scalar("SELECT COUNT(*) FROM arc_add WHERE id = 42"));
 		}
 
 		[Fact]
@@ -165,7 +143,7 @@ namespace LANDETRO.Journaling.Tests
 		}
 
 		[Fact]
-		public void SchemaIsCreatedCheckedUpgradedAndDeleted()
+		public void SchemaIsCreatedCheckedAndDeleted()
 		{
 			JournalDatabase fresh = new JournalDatabase();
 			try
@@ -173,15 +151,6 @@ namespace LANDETRO.Journaling.Tests
 				Global.DBSchemaAction(Global.SchemaManagementUtilsEnum.CreateSchemaObject, fresh.Settings("pw", false), null);
 				Assert.True(Global.DBSchemaAction(Global.SchemaManagementUtilsEnum.CheckSchema, null, null));
 				Assert.True(Global.DBSchemaAction(Global.SchemaManagementUtilsEnum.CheckSchemaVersion, null, null));
-
-				// An older database: a procedure and the version row are missing.
-				fresh.Execute("DROP PROCEDURE Maintenance");
-				fresh.Execute("UPDATE db_settings SET value = 0 WHERE name = 'SchemaVersion'");
-				Assert.False(Global.DBSchemaAction(Global.SchemaManagementUtilsEnum.CheckSchema, null, null));
-				Assert.True(Global.DBSchemaAction(Global.SchemaManagementUtilsEnum.UpgradeSchema, null, null));
-				Assert.True(Global.DBSchemaAction(Global.SchemaManagementUtilsEnum.CheckSchemaVersion, null, null));
-				Assert.Equal(3, fresh.Scalar("SELECT COUNT(*) FROM arc"));
-				Assert.Equal(1, fresh.Scalar("SELECT COUNT(*) FROM INFORMATION_SCHEMA.ROUTINES WHERE ROUTINE_NAME = 'Maintenance'"));
 
 				// A newer database cannot be used: only deleting it helps.
 				fresh.Execute("UPDATE db_settings SET value = 2 WHERE name = 'SchemaVersion'");

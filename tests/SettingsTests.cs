@@ -116,7 +116,7 @@ namespace LANDETRO.Journaling.Tests
 			aset.Folder.Clear();
 			aset.Merge(restored);
 			Assert.NotNull(aset.Folder.FindByFolderAddress("Mailbox Store (SRV1)"));
-			Assert.Equal(1, aset.Exceptions.Count);
+			Assert.Equal(1, aset.Exceptions.Rows.Count);
 		}
 
 		[Fact]

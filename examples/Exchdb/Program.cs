@@ -49,7 +49,7 @@ namespace Examples
 
 		public bool ArchiveMessages(ArchiveSettings config, MailItems ds)
 		{
-			Console.WriteLine("IDle: ArchiveMessages, " + ds.Mail.Count + " message(s), " + ds.Attachments.Count + " attachment(s)");
+			Console.WriteLine("IDle: ArchiveMessages, " + ds.Mail.Rows.Count + " message(s), " + ds.Attachments.Rows.Count + " attachment(s)");
 			return true;
 		}
 	}

@@ -20,7 +20,7 @@ namespace Examples
 			Console.WriteLine("All-access group: " + settings.Other[0].AllAccessGroup);
 			Console.WriteLine("Version: " + settings.Other[0].MajorVer + "." + settings.Other[0].MinorVer + "." + settings.Other[0].Build);
 			Console.WriteLine("Inbound archiving: " + settings.MailArchiving[0].EnableInbound + ", attachments compressed: " + settings.MailArchiving[0].CompressAttachments);
-			Console.WriteLine("Monitored folders: " + settings.Folder.Count + ", exception addresses: " + settings.Exception.Count);
+			Console.WriteLine("Monitored folders: " + settings.Folder.Rows.Count + ", exception addresses: " + settings.Exception.Rows.Count);
 		}
 	}
 }

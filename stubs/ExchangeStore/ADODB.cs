@@ -1,10 +1,9 @@
 // Stand-in for the ADODB COM library, not it: the classes and members exchdb calls. There is no
 // Exchange store (Exoledb.DataSource) here, so opening a connection, recordset or record fails
-// with a COMException, as it does on a machine without Exchange; a Stream holds bytes in memory.
+// with a COMException, as it does on a machine without Exchange. Nothing that needs an opened
+// store can run, so those members have the plainest bodies.
 using System;
-using System.IO;
 using System.Runtime.InteropServices;
-using System.Text;
 
 namespace ADODB
 {
@@ -52,12 +51,10 @@ namespace ADODB
 
 		public void MoveNext()
 		{
-			throw Store.NotAvailable("MoveNext");
 		}
 
 		public void Delete(AffectEnum affectRecords)
 		{
-			throw Store.NotAvailable("Delete");
 		}
 
 		public void Close()
@@ -74,49 +71,27 @@ namespace ADODB
 		}
 	}
 
-	/// <summary>
-	/// Bytes in memory, read whole as binary or line by line as text.
-	/// </summary>
 	public class Stream
 	{
-		private byte[] arData;
-		private int iPosition = 0;
 		public StreamTypeEnum Type = StreamTypeEnum.adTypeBinary;
-
-		public Stream(byte[] data)
-		{
-			arData = data;
-		}
 
 		public int Size
 		{
-			get { return arData.Length; }
+			get { return 0; }
 		}
 
 		public object Read(int numBytes)
 		{
-			int iCount = Math.Min(numBytes, arData.Length - iPosition);
-			byte[] b = new byte[iCount];
-			Array.Copy(arData, iPosition, b, 0, iCount);
-			iPosition += iCount;
-			return b;
+			return null;
 		}
 
-		/// <summary>
-		/// Reads one line (-2, adReadLine) without its line end; "" at the end of the stream.
-		/// </summary>
 		public string ReadText(int numChars)
 		{
-			string strRest = Encoding.ASCII.GetString(arData, iPosition, arData.Length - iPosition);
-			int iEnd = strRest.IndexOf("\r\n");
-			string strLine = iEnd >= 0 ? strRest.Substring(0, iEnd) : strRest;
-			iPosition += Encoding.ASCII.GetByteCount(strLine) + (iEnd >= 0 ? 2 : 0);
-			return strLine;
+			return "";
 		}
 
 		public void SaveToFile(string fileName, SaveOptionsEnum options)
 		{
-			File.WriteAllBytes(fileName, arData);
 		}
 
 		public void Close()

@@ -1,10 +1,10 @@
 // Stand-in for the CDOEXLib COM library (CDO for Exchange), not it: the interfaces, classes and
-// members exchdb calls, holding a message in memory. Opening a message from the Exchange store
-// fails with a COMException, since the store is not on this machine.
+// members exchdb calls. Opening a message from the Exchange store fails with a COMException,
+// since the store is not on this machine, so the members that read a message have the plainest
+// bodies.
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
-using System.Text;
 
 namespace CDOEXLib
 {
@@ -13,21 +13,11 @@ namespace CDOEXLib
 		public object Value = null;
 	}
 
-	/// <summary>
-	/// The message's properties by name; a missing one has a null Value.
-	/// </summary>
 	public class Fields
 	{
-		private Hashtable htFields = new Hashtable();
-
 		public Field this[string name]
 		{
-			get
-			{
-				if (htFields[name] == null)
-					htFields[name] = new Field();
-				return (Field)htFields[name];
-			}
+			get { return new Field(); }
 		}
 	}
 
@@ -62,14 +52,12 @@ namespace CDOEXLib
 
 	public class BodyParts : IBodyParts
 	{
-		private ArrayList alParts = new ArrayList();
-
-		public int Count { get { return alParts.Count; } }
-		public IBodyPart this[int index] { get { return (IBodyPart)alParts[index - 1]; } }
+		public int Count { get { return 0; } }
+		public IBodyPart this[int index] { get { return null; } }
 
 		public IEnumerator GetEnumerator()
 		{
-			return alParts.GetEnumerator();
+			return new ArrayList().GetEnumerator();
 		}
 	}
 
@@ -90,13 +78,9 @@ namespace CDOEXLib
 		public Fields Fields { get { return fields; } }
 		public IDataSource DataSource { get { return this; } }
 
-		/// <summary>
-		/// The whole message as sent: its header fields, then the text body.
-		/// </summary>
 		public ADODB.Stream GetStream()
 		{
-			string str = "From: " + From + "\r\nTo: " + To + "\r\nSubject: " + Subject + "\r\n\r\n" + TextBody;
-			return new ADODB.Stream(Encoding.ASCII.GetBytes(str));
+			return null;
 		}
 
 		public void OpenObject(object source, string interfaceName)

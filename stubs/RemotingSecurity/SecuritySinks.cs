@@ -23,10 +23,6 @@ namespace Microsoft.Samples.Runtime.Remoting.Security
 	{
 		private IClientChannelSinkProvider next;
 
-		public SecurityClientChannelSinkProvider()
-		{
-		}
-
 		public SecurityClientChannelSinkProvider(IDictionary properties, ICollection providerData)
 		{
 		}
@@ -85,10 +81,6 @@ namespace Microsoft.Samples.Runtime.Remoting.Security
 	{
 		private IServerChannelSinkProvider next;
 		private IWindowsAuthentication handler;
-
-		public SecurityServerChannelSinkProvider()
-		{
-		}
 
 		public SecurityServerChannelSinkProvider(IDictionary properties, ICollection providerData)
 		{

@@ -1,10 +1,9 @@
 // Stand-in for SQL Server, not a database engine of its own: it runs the T-SQL that the
 // archiver sends (batches, stored procedures, sp_executesql) on SQLite through Mono.Data.Sqlite,
 // translating only what SQLite lacks: TOP, + between strings, CAST to datetime, (max) types,
-// OFFSET/FETCH, ISNULL, N'' literals, YEAR/MONTH/DAY, INFORMATION_SCHEMA views (SCHEMATA lists
-// the database files), and the
-// procedure statements CREATE/DROP PROCEDURE, DECLARE, SET, EXEC and RETURN. Procedures are kept
-// in the table tsql_procedures of the same SQLite file.
+// OFFSET/FETCH, ISNULL, YEAR/MONTH/DAY, INFORMATION_SCHEMA views (SCHEMATA lists the database
+// files), and the procedure statements CREATE/DROP PROCEDURE, DECLARE, SET and EXEC. Procedures
+// are kept in the table tsql_procedures of the same SQLite file.
 using System;
 using System.Collections;
 using System.Globalization;
@@ -59,11 +58,9 @@ namespace SqlServerStandIn
 		private static readonly Regex reDropProc = new Regex(@"^DROP\s+PROC(?:EDURE)?\s+(?:\[?dbo\]?\.)?\[?(\w+)\]?$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 		private static readonly Regex reDeclare = new Regex(@"^DECLARE\s+(@\w+)\s+(?:AS\s+)?(\w+(?:\s*\([^)]*\))?)\s*(?:=\s*(.*))?$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 		private static readonly Regex reSet = new Regex(@"^SET\s+(@\w+)\s*=\s*(.*)$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-		private static readonly Regex reSetOption = new Regex(@"^SET\s+\w+\s+(ON|OFF)$", RegexOptions.IgnoreCase);
 		private static readonly Regex reExec = new Regex(@"^EXEC(?:UTE)?\s*\((.*)\)$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-		private static readonly Regex reReturn = new Regex(@"^RETURN(?:\s+(.*))?$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 		private static readonly Regex reParam = new Regex(@"^(@\w+)\s+(?:AS\s+)?(\w+(?:\s*\([^)]*\))?)\s*(?:=\s*(.*?))?\s*(OUT|OUTPUT)?$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-		private static readonly Regex reToken = new Regex(@"\G(?:(?<ws>\s+|--[^\n]*)|(?<str>N?'(?:[^']|'')*')|(?<id>\[[^\]]*\]|""[^""]*"")|(?<var>@@?\w+)|(?<num>\d+(?:\.\d+)?)|(?<word>\w+)|(?<sym><=|>=|<>|!=|\|\||.))", RegexOptions.Singleline);
+		private static readonly Regex reToken = new Regex(@"\G(?:(?<ws>\s+|--[^\n]*)|(?<str>'(?:[^']|'')*')|(?<id>\[[^\]]*\]|""[^""]*"")|(?<var>@@?\w+)|(?<num>\d+(?:\.\d+)?)|(?<word>\w+)|(?<sym><=|>=|<>|!=|\|\||.))", RegexOptions.Singleline);
 
 		private static bool bFunctionsRegistered = false;
 		private SqliteConnection conn;
@@ -127,9 +124,9 @@ namespace SqlServerStandIn
 
 		/// <summary>
 		/// Runs a stored procedure, or sp_executesql, with the RPC's parameters; output values
-		/// are written back into the parameters. Returns the procedure's return status.
+		/// are written back into the parameters.
 		/// </summary>
-		public int ExecuteProcedure(string strName, ArrayList parameters, ArrayList results)
+		public void ExecuteProcedure(string strName, ArrayList parameters, ArrayList results)
 		{
 			Hashtable vars = NewScope();
 			Hashtable stringVars = NewScope();
@@ -156,9 +153,6 @@ namespace SqlServerStandIn
 					vars[p.Groups[1].Value] = p.Groups[3].Success && p.Groups[3].Value.Length > 0 ? Eval(p.Groups[3].Value, NewScope(), NewScope()) : null;
 					if (IsStringType(p.Groups[2].Value))
 						stringVars[p.Groups[1].Value] = true;
-					// Positional parameters take the declared names in order.
-					if (i < parameters.Count && (((SqlParam)parameters[i]).Name == null || ((SqlParam)parameters[i]).Name.Length == 0))
-						((SqlParam)parameters[i]).Name = p.Groups[1].Value;
 				}
 			}
 			for (int i = iFirst; i < parameters.Count; i++)
@@ -168,13 +162,12 @@ namespace SqlServerStandIn
 				if (prm.IsString)
 					stringVars[prm.Name] = true;
 			}
-			int iStatus = Run(body, vars, stringVars, results);
+			Run(body, vars, stringVars, results);
 			foreach (SqlParam prm in parameters)
 			{
 				if (prm.Output)
 					prm.Value = vars[prm.Name];
 			}
-			return iStatus;
 		}
 
 		private string FindProcedure(string strName)
@@ -198,9 +191,9 @@ namespace SqlServerStandIn
 		}
 
 		/// <summary>
-		/// Runs the statements of a batch or procedure body; returns the RETURN value, or 0.
+		/// Runs the statements of a batch or procedure body.
 		/// </summary>
-		private int Run(string body, Hashtable vars, Hashtable stringVars, ArrayList results)
+		private void Run(string body, Hashtable vars, Hashtable stringVars, ArrayList results)
 		{
 			foreach (string strStatement in SplitTopLevel(body, ';'))
 			{
@@ -214,9 +207,6 @@ namespace SqlServerStandIn
 						stringVars[m.Groups[1].Value] = true;
 					vars[m.Groups[1].Value] = m.Groups[3].Success && m.Groups[3].Value.Length > 0 ? Eval(m.Groups[3].Value, vars, stringVars) : null;
 				}
-				else if (reSetOption.IsMatch(stmt))
-				{
-				}
 				else if ((m = reSet.Match(stmt)).Success)
 				{
 					vars[m.Groups[1].Value] = Eval(m.Groups[2].Value, vars, stringVars);
@@ -224,10 +214,6 @@ namespace SqlServerStandIn
 				else if ((m = reExec.Match(stmt)).Success)
 				{
 					Run(Convert.ToString(Eval(m.Groups[1].Value, vars, stringVars)), NewScope(), NewScope(), results);
-				}
-				else if ((m = reReturn.Match(stmt)).Success)
-				{
-					return m.Groups[1].Success && m.Groups[1].Value.Trim().Length > 0 ? Convert.ToInt32(Eval(m.Groups[1].Value, vars, stringVars)) : 0;
 				}
 				else if ((m = reDropProc.Match(stmt)).Success)
 				{
@@ -244,7 +230,6 @@ namespace SqlServerStandIn
 					RunSql(stmt, vars, stringVars, results);
 				}
 			}
-			return 0;
 		}
 
 		private object Eval(string expr, Hashtable vars, Hashtable stringVars)
@@ -388,8 +373,6 @@ namespace SqlServerStandIn
 					if (tokens.Count == 0 || (string)tokens[tokens.Count - 1] != " ")
 						tokens.Add(" ");
 				}
-				else if (m.Groups["str"].Success)
-					tokens.Add(m.Value.TrimStart('N', 'n'));
 				else
 					tokens.Add(m.Value);
 			}
@@ -400,8 +383,6 @@ namespace SqlServerStandIn
 				string upper = tok.ToUpper();
 				if (upper == "ISNULL" && Next(tokens, i) == "(")
 					tokens[i] = "IFNULL";
-				else if (upper == "LEN" && Next(tokens, i) == "(")
-					tokens[i] = "LENGTH";
 				else if (tok == "(" && Next(tokens, i).ToUpper() == "MAX" && Next(tokens, NextIndex(tokens, i)) == ")")
 				{
 					int iEnd = NextIndex(tokens, NextIndex(tokens, i));

@@ -333,9 +333,8 @@ namespace SqlServerStandIn
 				ArrayList results = new ArrayList();
 				try
 				{
-					int iStatus = runner.ExecuteProcedure(strName, parameters, results);
+					runner.ExecuteProcedure(strName, parameters, results);
 					w.Results(results, 0xFF, false);
-					w.ReturnStatus(iStatus);
 					for (int p = 0; p < parameters.Count; p++)
 					{
 						SqlParam prm = (SqlParam)parameters[p];
@@ -436,12 +435,6 @@ namespace SqlServerStandIn
 				Token(0xAA, err.ToArray());
 			}
 
-			public void ReturnStatus(int status)
-			{
-				ms.WriteByte(0x79);
-				Bytes(BitConverter.GetBytes(status));
-			}
-
 			public void ReturnValue(int ordinal, SqlParam prm)
 			{
 				ms.WriteByte(0xAC);
@@ -450,7 +443,7 @@ namespace SqlServerStandIn
 				ms.WriteByte(0x01);
 				Bytes(new byte[] {0, 0, 0, 0, 0, 0});
 				Bytes(prm.TypeInfo);
-				TdsTypes.WriteParameterValue(ms, prm.TypeInfo, prm.Value);
+				TdsTypes.WriteValue(ms, ColumnType.Int, prm.Value);
 			}
 
 			/// <summary>

@@ -1,6 +1,6 @@
-// Stand-in for SQL Server, not the product: reads RPC parameter values and writes column and
-// parameter values in their TDS forms (INTN, FLTN, DATETIMN, BITN, NVARCHAR and VARBINARY, the
-// long ones as PLP).
+// Stand-in for SQL Server, not the product: reads RPC parameter values (INTN, FLTN, DATETIMN,
+// NVARCHAR and VARBINARY, as SqlClient sends the archiver's) and writes column and output values
+// in their TDS forms (INTN, FLTN, DATETIMN, BITN, NVARCHAR and VARBINARY, the long ones as PLP).
 using System;
 using System.Globalization;
 using System.IO;
@@ -11,7 +11,6 @@ namespace SqlServerStandIn
 	public class TdsTypes
 	{
 		private static readonly DateTime dtBase = new DateTime(1900, 1, 1);
-		private static readonly byte[] arCollation = new byte[] {0x09, 0x04, 0xD0, 0x00, 0x34};
 
 		public static byte[] TypeInfo(ColumnType type)
 		{
@@ -89,28 +88,20 @@ namespace SqlServerStandIn
 			object value;
 			switch (type)
 			{
-				case 0x26: case 0x6D: case 0x6F: case 0x68:
+				case 0x26: case 0x6D: case 0x6F:
 				{
 					i++;
 					prm.TypeInfo = Slice(m, iStart, i - iStart);
 					int iLen = m[i++];
-					value = iLen == 0 ? null : ReadFixed(type, m, i, iLen);
+					value = iLen == 0 ? null : ReadFixed(type, m, i);
 					i += iLen;
 					return value;
 				}
-				case 0x38: case 0x3E: case 0x3D: case 0x32: case 0x30: case 0x34: case 0x7F:
-				{
-					int iLen = type == 0x32 || type == 0x30 ? 1 : type == 0x34 ? 2 : type == 0x38 ? 4 : 8;
-					prm.TypeInfo = new byte[] {(byte)(type == 0x3E ? 0x6D : type == 0x3D ? 0x6F : type == 0x32 ? 0x68 : 0x26), (byte)iLen};
-					value = ReadFixed(type, m, i, iLen);
-					i += iLen;
-					return value;
-				}
-				case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0xA5: case 0xAD:
+				case 0xE7: case 0xA5:
 				{
 					int iMax = BitConverter.ToUInt16(m, i);
 					i += 2;
-					bool bText = type != 0xA5 && type != 0xAD;
+					bool bText = type == 0xE7;
 					if (bText)
 						i += 5;
 					prm.TypeInfo = Slice(m, iStart, i - iStart);
@@ -128,30 +119,23 @@ namespace SqlServerStandIn
 					}
 					if (data == null || !bText)
 						return data;
-					return type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(data) : Encoding.Default.GetString(data);
+					return Encoding.Unicode.GetString(data);
 				}
 				default:
 					throw new TSqlException(8016, "The stand-in does not read parameters of TDS type 0x" + type.ToString("X2") + ".");
 			}
 		}
 
-		private static object ReadFixed(byte type, byte[] m, int i, int iLen)
+		private static object ReadFixed(byte type, byte[] m, int i)
 		{
 			switch (type)
 			{
-				case 0x6D: case 0x3E:
-					return iLen == 4 ? (double)BitConverter.ToSingle(m, i) : BitConverter.ToDouble(m, i);
-				case 0x6F: case 0x3D:
-					if (iLen == 4)
-						return dtBase.AddDays(BitConverter.ToUInt16(m, i)).AddMinutes(BitConverter.ToUInt16(m, i + 2));
+				case 0x6D:
+					return BitConverter.ToDouble(m, i);
+				case 0x6F:
 					return dtBase.AddDays(BitConverter.ToInt32(m, i)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(m, i + 4) / 0.3));
-				case 0x68: case 0x32:
-					return m[i] != 0;
 				default:
-					if (iLen == 1) return (int)m[i];
-					if (iLen == 2) return (int)BitConverter.ToInt16(m, i);
-					if (iLen == 4) return BitConverter.ToInt32(m, i);
-					return BitConverter.ToInt64(m, i);
+					return BitConverter.ToInt32(m, i);
 			}
 		}
 
@@ -178,37 +162,6 @@ namespace SqlServerStandIn
 			byte[] b = new byte[iLen];
 			Array.Copy(m, i, b, 0, iLen);
 			return b;
-		}
-
-		/// <summary>
-		/// Writes an output value in the form of the parameter's own TYPE_INFO.
-		/// </summary>
-		public static void WriteParameterValue(Stream s, byte[] typeInfo, object value)
-		{
-			switch (typeInfo[0])
-			{
-				case 0x26: WriteValue(s, ColumnType.Int, value); break;
-				case 0x6D: WriteValue(s, ColumnType.Float, value); break;
-				case 0x6F: WriteValue(s, ColumnType.DateTime, value); break;
-				case 0x68: WriteValue(s, ColumnType.Bit, value); break;
-				default:
-					bool bPlp = typeInfo[1] == 0xFF && typeInfo[2] == 0xFF;
-					ColumnType type = typeInfo[0] == 0xA5 || typeInfo[0] == 0xAD ? ColumnType.VarBinary : ColumnType.NVarChar;
-					if (bPlp)
-					{
-						WriteValue(s, type, value);
-						break;
-					}
-					if (value == null || value == DBNull.Value)
-					{
-						Write(s, new byte[] {0xFF, 0xFF});
-						break;
-					}
-					byte[] data = type == ColumnType.NVarChar ? Encoding.Unicode.GetBytes(ToText(value)) : (byte[])value;
-					Write(s, BitConverter.GetBytes((ushort)data.Length));
-					Write(s, data);
-					break;
-			}
 		}
 	}
 }

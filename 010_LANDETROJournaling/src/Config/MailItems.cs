@@ -14,9 +14,6 @@ namespace LANDETRO.Journaling.Config
 			this.DataSetName = "MailItems";
 			Tables.Add(new MailDataTable());
 			Tables.Add(new AttachmentsDataTable());
-			DataRelation rel = new DataRelation("Mail_Attachments", Mail.Columns["Mail_Id"], Attachments.Columns["Mail_Id"]);
-			rel.Nested = true;
-			Relations.Add(rel);
 		}
 
 		public MailDataTable Mail { get { return (MailDataTable)Tables["Mail"]; } }
@@ -49,8 +46,6 @@ namespace LANDETRO.Journaling.Config
 				id.ColumnMapping = MappingType.Hidden;
 				PrimaryKey = new DataColumn[] {id};
 			}
-			public MailRow this[int index] { get { return (MailRow)Rows[index]; } }
-			public int Count { get { return Rows.Count; } }
 			public MailRow AddMailRow(string From, DateTime SentOn, int BodyType, string LoggedFrom, int Importance, int BodySize,
 				string Subject, string ThreadID, string MessageID, string References, string OriginalSubject, int AttachmentCount,
 				byte[] Body, string To, string CC, string Headers, bool IsEncrypted, bool IsSigned)
@@ -82,7 +77,6 @@ namespace LANDETRO.Journaling.Config
 				Columns.Add("FileAsTmp", typeof(bool));
 				Columns.Add("Mail_Id", typeof(int)).ColumnMapping = MappingType.Hidden;
 			}
-			public int Count { get { return Rows.Count; } }
 			public DataRow AddAttachmentsRow(string FileName, int Size, byte[] Content, bool Compressed, string TmpFileName, bool FileAsTmp, MailRow parentMailRow)
 			{
 				DataRow row = NewRow();

@@ -14,7 +14,6 @@ namespace LANDETRO.Journaling.DAL
 		void ConfigureSource(string strConf);
 		JournalingDataSet GetEmails(ArrayList arrEmails);
 		JournalingDataSet GetThreads(ArrayList arrEmails, int iStart, int iMax);
-		JournalingDataSet GetThreads(ArrayList arrEmails);
 		int GetThreadsCount(ArrayList arrEmails);
 		JournalingDataSet GetMessages(string strThreadID, ArrayList arrEmails);
 		JournalingDataSet GetEmailMessage(double fMessageID);
@@ -22,12 +21,8 @@ namespace LANDETRO.Journaling.DAL
 		JournalingDataSet GetEmailAttachment(double fMessageID, int iAttachmentID);
 		JournalingDataSet GetEmailAllAttachments(double fMessageID);
 		JournalingDataSet PerformQuery(ArrayList colQueryClauses, ArrayList arrEmails, string strSort, int iStart, int iMax, out int iTotal, int iLimit);
-		JournalingDataSet PerformQuery(ArrayList colQueryClauses, ArrayList arrEmails);
-		JournalingDataSet PerformQuery(ArrayList colQueryClauses, ArrayList arrEmails, string strSort, int iStart, int iMax, out int iTotal);
-		void PerformMaintenance();
 		bool BodySearchSupported();
 		bool EnableBodySearch(bool enable);
-		bool SubjectSearchSupported();
 	}
 
 	/// <summary>

@@ -42,8 +42,6 @@ namespace LANDETRO.Journaling.DAL
 				PrimaryKey = new DataColumn[] {Columns.Add("Email", typeof(string))};
 				Columns.Add("Count", typeof(int));
 			}
-			public EmailsRow this[int index] { get { return (EmailsRow)Rows[index]; } }
-			public int Count { get { return Rows.Count; } }
 			public EmailsRow FindByEmail(string Email) { return (EmailsRow)Rows.Find(Email); }
 			protected override Type GetRowType() { return typeof(EmailsRow); }
 			protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new EmailsRow(builder); }
@@ -52,7 +50,6 @@ namespace LANDETRO.Journaling.DAL
 		public class EmailsRow : DataRow
 		{
 			internal EmailsRow(DataRowBuilder rb) : base(rb) {}
-			public string Email { get { return (string)this["Email"]; } set { this["Email"] = value; } }
 			public int Count { get { return (int)this["Count"]; } set { this["Count"] = value; } }
 		}
 
@@ -65,9 +62,7 @@ namespace LANDETRO.Journaling.DAL
 				Columns.Add("Topic", typeof(string));
 				Columns.Add("LastDate", typeof(DateTime));
 			}
-			public ThreadsRow this[int index] { get { return (ThreadsRow)Rows[index]; } }
 			public System.Collections.IEnumerator GetEnumerator() { return Rows.GetEnumerator(); }
-			public int Count { get { return Rows.Count; } }
 			public ThreadsRow NewThreadsRow() { return (ThreadsRow)NewRow(); }
 			public void AddThreadsRow(ThreadsRow row) { Rows.Add(row); }
 			protected override Type GetRowType() { return typeof(ThreadsRow); }
@@ -80,7 +75,6 @@ namespace LANDETRO.Journaling.DAL
 			public string ThreadID { get { return (string)this["ThreadID"]; } set { this["ThreadID"] = value; } }
 			public int Count { get { return (int)this["Count"]; } set { this["Count"] = value; } }
 			public string Topic { get { return (string)this["Topic"]; } set { this["Topic"] = value; } }
-			public DateTime LastDate { get { return (DateTime)this["LastDate"]; } set { this["LastDate"] = value; } }
 			public bool IsTopicNull() { return IsNull("Topic"); }
 		}
 

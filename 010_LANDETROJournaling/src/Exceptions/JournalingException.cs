@@ -37,15 +37,6 @@ namespace LANDETRO.Journaling.Exceptions
 			info.AddValue("Code", strCode);
 		}
 
-		/// <summary>
-		/// The code that picks the localized text, such as CONNECTIONFAILED; empty for the general
-		/// text of the type.
-		/// </summary>
-		public string Code
-		{
-			get { return strCode; }
-		}
-
 		public virtual string GetLocalizedMessage()
 		{
 			SimpleStrings strings = new SimpleStrings();

@@ -40,7 +40,6 @@ namespace LANDETRO.Journaling.Settings
 				Columns.Add("LicenseKey", typeof(string));
 			}
 			public LicenseRow this[int index] { get { return (LicenseRow)Rows[index]; } }
-			public int Count { get { return Rows.Count; } }
 			protected override Type GetRowType() { return typeof(LicenseRow); }
 			protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new LicenseRow(builder); }
 		}
@@ -62,7 +61,6 @@ namespace LANDETRO.Journaling.Settings
 				Columns.Add("Build", typeof(string));
 			}
 			public OtherRow this[int index] { get { return (OtherRow)Rows[index]; } }
-			public int Count { get { return Rows.Count; } }
 			protected override Type GetRowType() { return typeof(OtherRow); }
 			protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new OtherRow(builder); }
 		}
@@ -87,7 +85,6 @@ namespace LANDETRO.Journaling.Settings
 					Columns.Add(name, typeof(bool)).DefaultValue = false;
 			}
 			public MailArchivingRow this[int index] { get { return (MailArchivingRow)Rows[index]; } }
-			public int Count { get { return Rows.Count; } }
 			protected override Type GetRowType() { return typeof(MailArchivingRow); }
 			protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new MailArchivingRow(builder); }
 		}
@@ -111,7 +108,6 @@ namespace LANDETRO.Journaling.Settings
 				PrimaryKey = new DataColumn[] {Columns.Add("FolderAddress", typeof(string))};
 			}
 			public FolderRow this[int index] { get { return (FolderRow)Rows[index]; } }
-			public int Count { get { return Rows.Count; } }
 			public FolderRow NewFolderRow() { return (FolderRow)NewRow(); }
 			public void AddFolderRow(FolderRow row) { Rows.Add(row); }
 			public FolderRow FindByFolderAddress(string FolderAddress) { return (FolderRow)Rows.Find(FolderAddress); }
@@ -136,7 +132,6 @@ namespace LANDETRO.Journaling.Settings
 				PrimaryKey = new DataColumn[] {id};
 			}
 			public ExceptionsRow this[int index] { get { return (ExceptionsRow)Rows[index]; } }
-			public int Count { get { return Rows.Count; } }
 			protected override Type GetRowType() { return typeof(ExceptionsRow); }
 			protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new ExceptionsRow(builder); }
 		}
@@ -154,8 +149,6 @@ namespace LANDETRO.Journaling.Settings
 				PrimaryKey = new DataColumn[] {Columns.Add("Address", typeof(string))};
 				Columns.Add("Exceptions_Id", typeof(int)).ColumnMapping = MappingType.Hidden;
 			}
-			public ExceptionRow this[int index] { get { return (ExceptionRow)Rows[index]; } }
-			public int Count { get { return Rows.Count; } }
 			public ExceptionRow NewExceptionRow() { return (ExceptionRow)NewRow(); }
 			public void AddExceptionRow(ExceptionRow row) { Rows.Add(row); }
 			public ExceptionRow FindByAddress(string Address) { return (ExceptionRow)Rows.Find(Address); }

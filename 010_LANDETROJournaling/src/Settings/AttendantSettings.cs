@@ -25,9 +25,7 @@ namespace LANDETRO.Journaling.Settings
 				Columns.Add("Path", typeof(string));
 				Columns.Add("Type", typeof(string));
 			}
-			public PlugInRow this[int index] { get { return (PlugInRow)Rows[index]; } }
 			public System.Collections.IEnumerator GetEnumerator() { return Rows.GetEnumerator(); }
-			public int Count { get { return Rows.Count; } }
 			protected override Type GetRowType() { return typeof(PlugInRow); }
 			protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new PlugInRow(builder); }
 		}

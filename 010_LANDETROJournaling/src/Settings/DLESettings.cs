@@ -31,7 +31,6 @@ namespace LANDETRO.Journaling.Settings
 				Columns.Add("dbpass", typeof(string));
 			}
 			public dledbRow this[int index] { get { return (dledbRow)Rows[index]; } }
-			public int Count { get { return Rows.Count; } }
 			public dledbRow NewdledbRow() { return (dledbRow)NewRow(); }
 			public void AdddledbRow(dledbRow row) { Rows.Add(row); }
 			protected override Type GetRowType() { return typeof(dledbRow); }

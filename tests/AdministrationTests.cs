@@ -60,7 +60,8 @@ namespace LANDETRO.Journaling.Tests
 			// An older database: a procedure is missing and the version is behind.
 			new SqlCommand("DROP PROCEDURE Maintenance", conn).ExecuteNonQuery();
 			new SqlCommand("UPDATE db_settings SET value = 0 WHERE name = 'SchemaVersion'", conn).ExecuteNonQuery();
-			root.Post(PAGE, "", "", "ctlWizardStep1$lstSQLDatabases", "journal", "ctlWizardStep1$butTestSQL", "Test");
+			root.Post(PAGE, "", "", "ctlWizardStep1$lstSQLDatabases", "journal", "ctlWizardStep1$textSQLPassword", "s3cret", "ctlWizardStep1$butTestSQL", "Test");
+			Assert.DoesNotContain("s3cret", root.Html);
 			Assert.Equal("The journal tables are from an older version; upgrade them.", Text(root, "ctlWizardStep1_txtTestResult"));
 			root.Post(PAGE, "", "", "ctlWizardStep1$butUpgradeSchema", "Upgrade tables");
 			Assert.Equal("The journal tables are ready.", Text(root, "ctlWizardStep1_txtTestResult"));

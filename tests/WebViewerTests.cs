@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Data.SqlClient;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -78,6 +79,30 @@ namespace LANDETRO.Journaling.Tests
 		}
 
 		[Fact]
+		public void AnAddressThatHoldsTheUsersGrantsNoAccess()
+		{
+			SqlConnection conn = new SqlConnection("Server=127.0.0.1,14330;Database=Journal;User ID=sa;Password=");
+			conn.Open();
+			SqlCommand cmd = new SqlCommand("INSERT INTO arc (id, thread_id, message_id, [date], full_subject, clean_subject, recipients, [size]) VALUES (50, 'T9', '<50@example.com>', '2024-08-01', 'Hi Jim', 'Hi Jim', 'jimbob@example.com', 500);" +
+				"INSERT INTO arc_add (id, email, type) VALUES (50, 'carol@partner.example', 0);INSERT INTO arc_add (id, email, type) VALUES (50, 'jimbob@example.com', 1);" +
+				"INSERT INTO arc_bodies (id, type, Body) VALUES (50, 1, @data);INSERT INTO arc_att (id, att_id, FileName, [size], compressed, att_data) VALUES (50, 1, 'jim.txt', 3, 0, @data)", conn);
+			cmd.Parameters.AddWithValue("@data", Encoding.ASCII.GetBytes("Jim"));
+			cmd.ExecuteNonQuery();
+			try
+			{
+				WebSession bob = new WebSession("bob");
+				Assert.Contains("You have no access to this message.", bob.Get("message.aspx?ID=50"));
+				Assert.Equal("You have no access to this message.", bob.Get("body.aspx?ID=50"));
+				Assert.Contains("You have no access to this attachment.", bob.Get("attachment.aspx?ID=50&AID=1"));
+			}
+			finally
+			{
+				new SqlCommand("DELETE FROM arc_att WHERE id = 50;DELETE FROM arc_bodies WHERE id = 50;DELETE FROM arc_add WHERE id = 50;DELETE FROM arc WHERE id = 50", conn).ExecuteNonQuery();
+				conn.Close();
+			}
+		}
+
+		[Fact]
 		public void BodyComesWithoutScriptsAndTextInPre()
 		{
 			WebSession bob = new WebSession("bob");
@@ -119,6 +144,11 @@ namespace LANDETRO.Journaling.Tests
 			Assert.Equal("1", Search(bob, "[FileName]", "LIKE", "plan"));
 			Assert.Equal("", Search(bob, "[Body]", "CONTAINS", "party"));
 			Assert.Contains("needs full-text search", bob.Html);
+			// The next search on the same page shows its results without the refusal.
+			bob.Post("search.aspx", "ctl02$dropField", "", "ctl02$dropField", "[Subject]");
+			bob.Post("search.aspx", "", "", "ctl02$dropComparisonOperator", "LIKE", "ctl02$txtValue", "party", "btnPerformQuery", "Search");
+			Assert.Equal("3", Ids(bob.Html));
+			Assert.DoesNotContain("needs full-text search", bob.Html);
 
 			WebSession root = new WebSession("root");
 			Assert.Equal("1", Search(root, "[Subject]", "LIKE", "budget"));

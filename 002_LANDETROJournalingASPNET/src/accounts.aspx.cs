@@ -109,12 +109,12 @@ namespace LANDETRO.Journaling.ASPNET
 			EmailsAccountsAdapter aTable = null;
 			// "WLC_EMLS" is shared by all sessions, but it is removed when the marker of the
 			// session that cached it expires.
-			if (Cache["WLC_EMLS"] != null)
+			aTable = Cache["WLC_EMLS"] as EmailsAccountsAdapter;
+			if (aTable != null)
 			{
 				// Retrieve the table from cache
 				System.Diagnostics.Trace.WriteLine("RefreshEmails. Cached Emails table found",strCat);
 
-				aTable = Cache["WLC_EMLS"] as EmailsAccountsAdapter;
 				dgUsers.DataSource = aTable;
 			}
 			else

@@ -95,7 +95,7 @@ namespace LANDETRO.Journaling.ASPNET {
 						
 						Trace.Write("AD", "GetProxyEmails");
 						foreach (string strEmail in adObj.GetProxyEmails(strUser)) {
-							if (strEmail == JournalDS.Messages[0].From || JournalDS.Messages[0].To.IndexOf(strEmail) >= 0 || JournalDS.Messages[0].CC.IndexOf(strEmail) >= 0) {
+							if (strEmail == JournalDS.Messages[0].From || ("; " + JournalDS.Messages[0].To + "; ").IndexOf("; " + strEmail + "; ") >= 0 || ("; " + JournalDS.Messages[0].CC + "; ").IndexOf("; " + strEmail + "; ") >= 0) {
 								bFound = true;
 								break;
 							}

@@ -86,7 +86,7 @@ namespace LANDETRO.Journaling.ASPNET {
 						
 						Trace.Write("AD", "GetProxyEmails");
 						foreach (string strEmail in adObj.GetProxyEmails(strUser)) {
-							if (strEmail == JournalDS.Messages[0].From || JournalDS.Messages[0].To.IndexOf(strEmail) >= 0 || JournalDS.Messages[0].CC.IndexOf(strEmail) >= 0) {
+							if (strEmail == JournalDS.Messages[0].From || ("; " + JournalDS.Messages[0].To + "; ").IndexOf("; " + strEmail + "; ") >= 0 || ("; " + JournalDS.Messages[0].CC + "; ").IndexOf("; " + strEmail + "; ") >= 0) {
 								bFound = true;
 								break;
 							}
@@ -131,6 +131,8 @@ namespace LANDETRO.Journaling.ASPNET {
 					parser.Uninitialize();
 				} catch(Exception e) {
 					System.Diagnostics.Trace.WriteLine("Error: Script removal:" +e.Message, strCat);
+					// A body that could not be cleaned is shown as text, so nothing in it runs.
+					s = HttpUtility.HtmlEncode(s);
 				}
 				
 				// No need for HTML wrapper as the body prints it itself

@@ -295,8 +295,9 @@ namespace LANDETRO.Journaling.ASPNET {
 		int threadsCount;
 		
 		// How many threads do we have?
-		if (Cache[strTemp+"_cnt"] != null) {
-			threadsCount = int.Parse(Cache[strTemp+"_cnt"].ToString());
+		object oCount = Cache[strTemp+"_cnt"];
+		if (oCount != null) {
+			threadsCount = int.Parse(oCount.ToString());
 			System.Diagnostics.Trace.WriteLine("RefreshThreads. Cached Threads found: "+threadsCount, strCat);
 			ctlThreads.ThreadsCount = threadsCount;
 		} else {
@@ -308,9 +309,9 @@ namespace LANDETRO.Journaling.ASPNET {
 		}
 		
 		// Get the proper page (pageIndex-selected)
-		if (Cache[strTemp+"_"+ctlThreads.CurrentPageIndex] != null) {
+		JournalingDataSet DS = Cache[strTemp+"_"+ctlThreads.CurrentPageIndex] as JournalingDataSet;
+		if (DS != null) {
 			System.Diagnostics.Trace.WriteLine("RefreshThreads. Cached page found: "+ctlThreads.CurrentPageIndex, strCat);
-			JournalingDataSet DS = Cache[strTemp+"_"+ctlThreads.CurrentPageIndex] as JournalingDataSet;
 			ctlThreads.ThreadsDataSource = DS;
 		} else {
 			Trace.Write("DAL", "GetThreads");
@@ -342,10 +343,9 @@ namespace LANDETRO.Journaling.ASPNET {
         strTemp = strTemp + ddlAccounts.SelectedItem.Value;			
       
       //check if messages are cached
-      JournalingDataSet inDS = null;
-      if (Cache[strTemp] != null) {
+      JournalingDataSet inDS = Cache[strTemp] as JournalingDataSet;
+      if (inDS != null) {
         System.Diagnostics.Trace.WriteLine("RebindMessages. Cached messages found", strCat);
-        inDS = Cache[strTemp] as JournalingDataSet;
         ctlThreads.MessagesDataSource = inDS;
         inDS.Dispose();
       } else {

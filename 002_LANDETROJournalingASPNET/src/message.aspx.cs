@@ -107,11 +107,11 @@ namespace LANDETRO.Journaling.ASPNET
 				// Check: are any of the proxy e-mails in the FROM, TO or CC fields?
 				foreach (string strMail in arrEmails)
 				{
-					// From must match an address exactly, while To and CC match by substring, so
-					// an address contained inside a longer one also grants access.
+					// From must match an address exactly, and so must one of the "; "-separated
+					// addresses in To or CC.
 					if (strMail == JournalDS.Messages[0].From ||
-						JournalDS.Messages[0].To.IndexOf(strMail) >= 0 ||
-						JournalDS.Messages[0].CC.IndexOf(strMail) >= 0)
+						("; " + JournalDS.Messages[0].To + "; ").IndexOf("; " + strMail + "; ") >= 0 ||
+						("; " + JournalDS.Messages[0].CC + "; ").IndexOf("; " + strMail + "; ") >= 0)
 					{
 						bAccessOk = true;
 						break;

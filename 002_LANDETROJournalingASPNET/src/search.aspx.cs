@@ -297,6 +297,7 @@ namespace LANDETRO.Journaling.ASPNET
 					txtResults.Text = string.Format(StringsProvider1.GetString(txtResults,"FORMAT"),iOutput);					
 					
 					tblResults.Visible = true;
+					lblError.Text = "";
 					ctlResults.DataBind();
 				}
 				catch (System.Exception ex) // catch any query exceptions

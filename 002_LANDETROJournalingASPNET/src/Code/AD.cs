@@ -11,7 +11,8 @@ namespace LANDETRO.Journaling.ASPNET.Code
 	/// <summary>
 	/// Wraps the remoting Exchange lookups for one Windows identity. Results go into the ASP.NET
 	/// Cache, each depending on a reset label for this identity. Apart from proxy emails, the keys
-	/// do not include the identity. With a null cache every call goes to the remote side.
+	/// include the identity, since each lookup runs with its rights. With a null cache every call
+	/// goes to the remote side.
 	/// </summary>
 	public class AD
 	{
@@ -183,7 +184,7 @@ namespace LANDETRO.Journaling.ASPNET.Code
 		public ArrayList GetAccounts()
 		{
 			Trace.WriteLine("GetAccounts",strCat);
-			ArrayList alUsers = GetFromCache("AD_GAs") as ArrayList;
+			ArrayList alUsers = GetFromCache("AD_GAs_"+m_iiUser.Name) as ArrayList;
 
 			if (alUsers!=null)
 			{
@@ -220,7 +221,7 @@ namespace LANDETRO.Journaling.ASPNET.Code
 #pragma warning restore 56500
 
 			// Unlike proxy emails, an empty list is cached here too.
-			SaveToCache("AD_GAs",alUsers,false);
+			SaveToCache("AD_GAs_"+m_iiUser.Name,alUsers,false);
 			return alUsers;
 		}
 
@@ -228,7 +229,7 @@ namespace LANDETRO.Journaling.ASPNET.Code
 		public ArrayList GetConfiguredLocations()
 		{
 			Trace.WriteLine("GetConfiguredLocations",strCat);
-			ArrayList alLocations = GetFromCache("AD_GCLs") as ArrayList;
+			ArrayList alLocations = GetFromCache("AD_GCLs_"+m_iiUser.Name) as ArrayList;
 
 			if (alLocations!=null)
 			{
@@ -264,14 +265,14 @@ namespace LANDETRO.Journaling.ASPNET.Code
 			finally{wiContext.Undo();}
 #pragma warning restore 56500
 
-			SaveToCache("AD_GCLs",alLocations,false);
+			SaveToCache("AD_GCLs_"+m_iiUser.Name,alLocations,false);
 			return alLocations;
 		}
 
 		public ArrayList GetDomainUserGroups()
 		{
 			Trace.WriteLine("GetDomainUserGroups",strCat);
-			ArrayList alGroups = GetFromCache("AD_GROUPS") as ArrayList;
+			ArrayList alGroups = GetFromCache("AD_GROUPS_"+m_iiUser.Name) as ArrayList;
 
 			if (alGroups!=null)
 			{
@@ -312,7 +313,7 @@ namespace LANDETRO.Journaling.ASPNET.Code
 			finally{wiContext.Undo();}
 #pragma warning restore 56500
 
-			SaveToCache("AD_GROUPS",alGroups,false);
+			SaveToCache("AD_GROUPS_"+m_iiUser.Name,alGroups,false);
 			return alGroups;
 		}
 		#endregion

@@ -110,9 +110,11 @@ namespace SolbeVo
 				string strSource = "LANDETRO MailArchiver UI";
 				// Writing needs the event source to exist or be creatable; any failure here is
 				// ignored so error handling never throws itself.
-				EventLog el = new EventLog();
-				el.Source = strSource; 
-				el.WriteEntry(str, EventLogEntryType.Error);
+				using (EventLog el = new EventLog())
+				{
+					el.Source = strSource; 
+					el.WriteEntry(str, EventLogEntryType.Error);
+				}
 			}
 			catch
 			{

@@ -36,8 +36,7 @@ namespace LANDETRO.Journaling.ASPNET.UserControls {
 		/// </summary>
 		private void Page_Init(object sender, System.EventArgs e)
 		{
-			if( !ShowTabs )
-				ctlPageTabs.Visible = false;
+			ctlPageTabs.Visible = ShowTabs;
 			
 			// The log-off link is shown only under forms authentication, since other schemes have
 			// no application logout.

@@ -58,22 +58,14 @@ namespace LANDETRO.Journaling.ASPNET.UserControls {
 		private void Refresh()
 		{
 			pnlBody.Visible = bShowBody;
-			// Icons are only ever turned on here; clearing Signed or Encrypted hides the panel but
-			// leaves the icons visible.
 			pnlSMIME.Visible = bSigned || bEncrypted;
 
 			// Show proper icons if message is encrypted or signed
-			if( bEncrypted )
-			{
-				imgEncrypted.Visible = true;
-				txtEncrypted.Visible = true;
-			}
+			imgEncrypted.Visible = bEncrypted;
+			txtEncrypted.Visible = bEncrypted;
 
-			if( bSigned )
-			{
-				imgSigned.Visible = true;
-				txtSigned.Visible = true;
-			}
+			imgSigned.Visible = bSigned;
+			txtSigned.Visible = bSigned;
 
 			// Re-bind data
 			DataBind();

@@ -81,8 +81,7 @@ namespace LANDETRO.Journaling.ASPNET.UserControls
 			set
 			{
 				ViewState["DisplayBoolean"] = value;
-				// Any assignment hides the operator list, even when the value is true.
-				dropBooleanOperator.Visible = false;
+				dropBooleanOperator.Visible = value;
 					
 			}
 		}

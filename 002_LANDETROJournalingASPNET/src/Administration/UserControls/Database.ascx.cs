@@ -129,6 +129,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 			textSQLUser.Text = dledb.dbuser;
 			// The password is stored encrypted and only shown decrypted in the text box.
 			textSQLPassword.Text = LANDETRO.Journaling.Settings.SimpleEncryption.SimpleDecrypt(dledb.dbpass);
+			ViewState["dbpass"] = dledb.dbpass;
 			
 			// Called directly so the Access or SQL panel matches the loaded backend before the
 			// first render.
@@ -158,7 +159,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 			DleDS.dledb[0].dbdatabase = txtSQLDatabase.Text;
 			DleDS.dledb[0].dbuser = textSQLUser.Text;
 			// The password is encrypted again before it goes back into the settings.
-			DleDS.dledb[0].dbpass = LANDETRO.Journaling.Settings.SimpleEncryption.SimpleEncrypt(textSQLPassword.Text);
+			DleDS.dledb[0].dbpass = LANDETRO.Journaling.Settings.SimpleEncryption.SimpleEncrypt(SQLPassword);
 
 			// must test connection to show messages about search type
 			panelTest.Visible = true;
@@ -326,7 +327,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 				}
 				else
 				{
-					strSecurity = "User ID='" + QuoteConnectionValue(textSQLUser.Text) + "';Password='" + QuoteConnectionValue(textSQLPassword.Text) + "';";
+					strSecurity = "User ID='" + QuoteConnectionValue(textSQLUser.Text) + "';Password='" + QuoteConnectionValue(SQLPassword) + "';";
 				}
 				try
 				{
@@ -341,7 +342,6 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 					{
 						colDatabases.Add(odr[0].ToString());
 					}
-					conn.Close();
 
 					butDBList.Visible = false;
 					lstSQLDatabases.Visible = true;
@@ -357,6 +357,10 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 					txtTestResult.Text = strRes;
 					txtTestResult.ForeColor = System.Drawing.Color.Red;
 
+				}
+				finally
+				{
+					conn.Close();
 				}
 			}
 			else if(txtSQLDatabase.Text != "")
@@ -394,9 +398,22 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 		
 		private void MailArchiving_PreRender(object sender, EventArgs e)
 		{
-			// Password boxes do not render their text, so the value attribute is set by hand to
-			// survive postbacks.
-			textSQLPassword.Attributes.Add("value", textSQLPassword.Text);
+			// Password boxes do not render their text, so the password survives postbacks
+			// encrypted in view state, not in the page.
+			ViewState["dbpass"] = LANDETRO.Journaling.Settings.SimpleEncryption.SimpleEncrypt(SQLPassword);
+		}
+
+		/// <summary>
+		/// The typed password, or while the box is left empty the one kept in view state.
+		/// </summary>
+		private string SQLPassword
+		{
+			get
+			{
+				if (textSQLPassword.Text == "" && ViewState["dbpass"] != null)
+					return LANDETRO.Journaling.Settings.SimpleEncryption.SimpleDecrypt((string)ViewState["dbpass"]);
+				return textSQLPassword.Text;
+			}
 		}
 
 		private void butTest_Click(object sender, System.EventArgs e)
@@ -430,7 +447,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 					}
 					else
 					{
-						strSecurity = "User ID='" + QuoteConnectionValue(textSQLUser.Text) + "';Password='" + QuoteConnectionValue(textSQLPassword.Text) + "';";
+						strSecurity = "User ID='" + QuoteConnectionValue(textSQLUser.Text) + "';Password='" + QuoteConnectionValue(SQLPassword) + "';";
 					}
 					if(txtSQLDatabase.Text != "")
 					{
@@ -536,7 +553,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 			drDLE.dbbackend = lstDbType.SelectedIndex;
 			drDLE.dbdatabase = txtSQLDatabase.Text;
 			drDLE.dbuser = textSQLUser.Text;
-			drDLE.dbpass = textSQLPassword.Text;
+			drDLE.dbpass = SQLPassword;
 
 			ds.dledb.AdddledbRow(drDLE);
 

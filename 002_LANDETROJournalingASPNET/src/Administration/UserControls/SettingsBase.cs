@@ -403,8 +403,8 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 				Refresh();
 
 				// The change is saved immediately through the subscriber; if that save reports
-				// failure, the same toggle is applied again to undo it, and the ViewState copy is
-				// rewritten to match.
+				// failure, the same toggle is applied again to undo it, the ViewState copy is
+				// rewritten to match and the grid is bound again.
 				if(requestSave != null)
 				{
 					if(!requestSave())
@@ -423,6 +423,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 
 						DS.AcceptChanges();
 						ViewState["Folders"] = DS.GetXml();
+						Refresh();
 					}
 				}
 
@@ -431,7 +432,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration.UserControls
 			{
 				// Removing the cached entry makes the next lookup query the directory again
 				// instead of reusing earlier results.
-				Cache.Remove("AD_GCLs");
+				Cache.Remove("AD_GCLs_" + Page.User.Identity.Name);
 				arStores = null;
 				Refresh();
 			}

@@ -56,6 +56,8 @@ namespace LANDETRO.Journaling.Tests
 
 			Assert.Equal(2, dal.GetThreadsCount(List()));
 			Assert.Equal(1, dal.GetThreadsCount(List("bob@example.com")));
+			// A thread that both addresses are in counts once.
+			Assert.Equal(1, dal.GetThreadsCount(List("alice@example.com", "bob@example.com")));
 		}
 
 		[Fact]
@@ -127,6 +129,27 @@ namespace LANDETRO.Journaling.Tests
 		public void BodySearchCannotBeDisabled()
 		{
 			Assert.Throws<ApplicationException>(delegate { dal.EnableBodySearch(false); });
+		}
+
+		[Fact]
+		public void TheTracedConnectionStringHidesThePassword()
+		{
+			StringWriter trace = new StringWriter();
+			System.Diagnostics.TextWriterTraceListener listener = new System.Diagnostics.TextWriterTraceListener(trace);
+			System.Diagnostics.Trace.Listeners.Add(listener);
+			try
+			{
+				dal.ConfigureSource("Server=127.0.0.1;User ID=sa;Password=topsecret1;");
+				dal.ConfigureSource("Server=127.0.0.1;User ID=sa;PWD=topsecret2");
+				dal.ConfigureSource("Server=127.0.0.1;User ID=sa;PWD=\"top\"\"secret3\";");
+			}
+			finally
+			{
+				System.Diagnostics.Trace.Listeners.Remove(listener);
+			}
+			listener.Flush();
+			Assert.Contains("User ID=sa;Password=*;", trace.ToString());
+			Assert.DoesNotContain("secret", trace.ToString());
 		}
 
 		[Fact]

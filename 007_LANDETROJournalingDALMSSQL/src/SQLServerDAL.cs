@@ -254,14 +254,8 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 		public virtual void ConfigureSource(string strConf)
 		{
 			strConnection = strConf;
-			// remove password form trace
-			int pos1 = strConf.IndexOf("PWD=\"");
-			int pos2 = strConf.IndexOf("\"", pos1 + 5);
-			if (pos1 > -1 && pos2 > -1)
-			{
-				strConf = strConf.Remove(pos1 + 5, pos2 - (pos1 + 5));
-				strConf = strConf.Insert(pos1 + 5, "*");
-			}
+			// remove password form trace: PWD or Password, quoted or not
+			strConf = System.Text.RegularExpressions.Regex.Replace(strConf, "((?:PWD|Password)\\s*=\\s*)(\"(?:[^\"]|\"\")*\"|'(?:[^']|'')*'|[^;]*)", "$1*", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 			System.Diagnostics.Trace.WriteLine("ConfigureSource: "+strConf, strCat);
 		}
 
@@ -489,14 +483,16 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 				try
 				{
 					connConnection.Open();
-					foreach (string str in arrEmails)
+					// One count over every address, so a thread that several of them share counts once.
+					StringBuilder sbCount = new StringBuilder("SELECT COUNT(DISTINCT thread_id) FROM arc WHERE id IN (SELECT id FROM arc_add WHERE 1=0");
+					for (int i = 0; i < arrEmails.Count; i++)
 					{
-						sqlCmd.Parameters.Clear();
-						AddParamToSQLCmd(sqlCmd, "@email", System.Data.SqlDbType.NVarChar, 0, System.Data.ParameterDirection.Input, str);
-						SetCommandType(sqlCmd, connConnection, System.Data.CommandType.StoredProcedure, SP_GET_THREADS_COUNT);
-						object objResult = sqlCmd.ExecuteScalar();
-						iThreadsCount += (int)objResult;
+						sbCount.Append(" OR email = @email" + i);
+						AddParamToSQLCmd(sqlCmd, "@email" + i, System.Data.SqlDbType.NVarChar, 0, System.Data.ParameterDirection.Input, arrEmails[i]);
 					}
+					SetCommandType(sqlCmd, connConnection, System.Data.CommandType.Text, sbCount.Append(")").ToString());
+					object objResult = sqlCmd.ExecuteScalar();
+					iThreadsCount = (int)objResult;
 				}
 				catch (System.Exception exc)
 				{
@@ -608,9 +604,8 @@ namespace LANDETRO.Journaling.DAL.MSSQL
 						if (rowMessage.IsFromNull())
 						{
 							System.Diagnostics.Trace.WriteLine("GetMessages. From is null", strCat);
-							break;
 						}
-						if (rowMessage.From == str)
+						else if (rowMessage.From == str)
 						{
 							bAllow = true;
 							break;

@@ -73,7 +73,7 @@ namespace LANDETRO.Journaling.Attendant
 			this.AttendantProcessInstaller.Username = null;
 			this.AttendantInstaller.ServiceName = "MailArchiverAttendant";
 			this.AttendantInstaller.StartType = System.ServiceProcess.ServiceStartMode.Automatic;
-			this.servController.ServiceName = "LANDETRO Journaling Attendant";
+			this.servController.ServiceName = "MailArchiverAttendant";
 			((System.ComponentModel.ISupportInitialize)(this.simpleStrings1)).EndInit();
 		}
 		#endregion

@@ -142,7 +142,7 @@ namespace LANDETRO.Journaling.Exchdb
 				System.Diagnostics.Trace.WriteLine("Using recordset: " + objRs, CATEGORY);
 
 				System.Diagnostics.Trace.WriteLine("Executing: " + str, CATEGORY);
-				objRs.Open(((object)str),objCon,CursorTypeEnum.adOpenKeyset );
+				objRs.Open(((object)str),objCon,CursorTypeEnum.adOpenKeyset,LockTypeEnum.adLockOptimistic );
 				System.Diagnostics.Trace.WriteLine("executed command", CATEGORY);
 
 				int nr = 0;
@@ -159,11 +159,11 @@ namespace LANDETRO.Journaling.Exchdb
 					// releases the recordset and connection.
 					if (stopEvent.WaitOne(0, true))
 						return true;
+					ADODB.Record record = null;
+					CDOEXLib.Message objMsg = null;
+					CDOEXLib.Message outMsg = null;
 					try
 					{
-						ADODB.Record record ;
-						CDOEXLib.Message objMsg;
-						CDOEXLib.Message outMsg;
 						record  = new ADODB.Record();
 						objMsg = new CDOEXLib.Message();
 						outMsg = new CDOEXLib.Message();
@@ -201,16 +201,6 @@ namespace LANDETRO.Journaling.Exchdb
 							System.Diagnostics.Trace.WriteLine("Processing finished - deleting email", CATEGORY);
 							objRs.Delete(AffectEnum.adAffectCurrent);
 						}
-						
-						// ReleaseComObject is repeated until the count reaches zero so the runtime
-						// wrapper drops every reference; these three releases are skipped when an
-						// exception is thrown earlier in this block.
-						while(System.Runtime.InteropServices.Marshal.ReleaseComObject(outMsg) > 0) {}
-						while(System.Runtime.InteropServices.Marshal.ReleaseComObject(objMsg) > 0) {}
-						while(System.Runtime.InteropServices.Marshal.ReleaseComObject(record) > 0) {}
-						// The MailItems set is cleared after each message, so ArchiveMessages only
-						// ever sees the rows of one message.
-						ds.Clear();
 					}
 					catch(System.Runtime.InteropServices.COMException ex)
 					{
@@ -221,6 +211,17 @@ namespace LANDETRO.Journaling.Exchdb
 					{
 						System.Diagnostics.Trace.WriteLine("Error: Failed to process message: " + ex.ToString(), CATEGORY);
 						LogWarning(RegisteredEvents.ErrorOpenMessage , ex.Message );
+					}
+					finally
+					{
+						// ReleaseComObject is repeated until the count reaches zero so the runtime
+						// wrapper drops every reference, also after a failed message.
+						if (outMsg != null) while(System.Runtime.InteropServices.Marshal.ReleaseComObject(outMsg) > 0) {}
+						if (objMsg != null) while(System.Runtime.InteropServices.Marshal.ReleaseComObject(objMsg) > 0) {}
+						if (record != null) while(System.Runtime.InteropServices.Marshal.ReleaseComObject(record) > 0) {}
+						// The MailItems set is cleared after each message, failed or not, so
+						// ArchiveMessages only ever sees the rows of one message.
+						ds.Clear();
 					}
 					// MoveNext runs even after a failed message, so one bad item does not stop the
 					// batch; a failure to move ends the loop and the method still returns true.
@@ -626,9 +627,8 @@ namespace LANDETRO.Journaling.Exchdb
 		{
 			try
 			{
-				// Both conditions must hold to bail out, so a single attachment of another type,
-				// or several attachments, still go on to use the first attachment.
-				if ( msg.Attachments.Count != 1 && 
+				// Only a single attachment that is a message is the original message.
+				if ( msg.Attachments.Count != 1 || 
 					msg.Attachments[1].ContentMediaType != "message/rfc822")
 					return false;
 
@@ -724,6 +724,8 @@ namespace LANDETRO.Journaling.Exchdb
 						Object owningServerPath = mdbPath.Properties["msExchOwningServer"][0].ToString();
 						DirectoryEntry serverPath = new DirectoryEntry("LDAP://" + owningServerPath);
 						String owningServer   = serverPath.Properties["cn"][0].ToString();
+						serverPath.Dispose();
+						mdbPath.Dispose();
 
 						System.Diagnostics.Trace.WriteLine("owningserver=" + owningServer, CATEGORY);
 
@@ -743,9 +745,14 @@ namespace LANDETRO.Journaling.Exchdb
 						m_urlList.Sort(new mailboxurlcmp());
 						
 						results.Dispose();
+						searcher.Dispose();
 						root2.Dispose();
 						return true;
 					}
+					if (results != null)
+						results.Dispose();
+					searcher.Dispose();
+					root2.Dispose();
 				}
 				else if ( m_foldertype == 1)	// group
 				{
@@ -776,7 +783,13 @@ namespace LANDETRO.Journaling.Exchdb
 						publicStorePath.Dispose();
 						System.Diagnostics.Trace.WriteLine("public root: " + publicTree, CATEGORY);
 						string userDomain = get_domain_from_email(strUserEmail);
-						find_publicfolderurl(strUserEmail , publicTree,  userDomain, ref url);
+						if (!find_publicfolderurl(strUserEmail , publicTree,  userDomain, ref url))
+						{
+							System.Diagnostics.Trace.WriteLine(strUserEmail + " folder not found", CATEGORY);
+							pf.Dispose();
+							root2.Dispose();
+							return false;
+						}
 						m_mbxUrl = url;
 
 						mailboxurl murl = new mailboxurl();
@@ -907,9 +920,8 @@ namespace LANDETRO.Journaling.Exchdb
 			OleDbCommand cmd2;
 			OleDbDataReader reader;
 			cmd2 = new OleDbCommand(strXqurey, con);
-			// The SingleRow behavior lets the reader return at most one row, so only the first
-			// subfolder at each level is checked or searched below.
-			reader = cmd2.ExecuteReader(CommandBehavior.SingleRow );
+			// Every subfolder at this level is checked, and searched below when it has subfolders.
+			reader = cmd2.ExecuteReader();
 			while(reader.Read())
 			{
 				for(int i = 0; i < reader.FieldCount; i++)
@@ -923,6 +935,7 @@ namespace LANDETRO.Journaling.Exchdb
 					{
 						System.Diagnostics.Trace.WriteLine("find_public_folder2: folder located", CATEGORY);
 						strUrl = reader["http://schemas.microsoft.com/exchange/permanenturl"].ToString();
+						reader.Close();
 						cmd2.Dispose();
 						cmd2 = null;
 						reader = null;
@@ -942,10 +955,11 @@ namespace LANDETRO.Journaling.Exchdb
 
 					string newfolder = strRoot + "/" + reader["DAV:displayname"].ToString();
 					bool ret = find_public_folder2(cxxn, strEmail, newfolder, ref strUrl );
+					cxxn.Dispose();
+					cxxn = null;
 					if ( ret )
 					{
-						cxxn.Dispose();
-						cxxn = null;
+						reader.Close();
 						reader = null;
 						cmd2.Dispose();
 						cmd2 = null;
@@ -953,6 +967,7 @@ namespace LANDETRO.Journaling.Exchdb
 					}
 				}
 			}
+			reader.Close();
 			cmd2.Dispose();
 			cmd2 = null;
 			reader = null ;

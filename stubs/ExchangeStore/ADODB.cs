@@ -8,6 +8,7 @@ using System.Runtime.InteropServices;
 namespace ADODB
 {
 	public enum CursorTypeEnum { adOpenKeyset = 1 }
+	public enum LockTypeEnum { adLockOptimistic = 3 }
 	public enum AffectEnum { adAffectCurrent = 1 }
 	public enum ConnectModeEnum { adModeRead = 1 }
 	public enum RecordCreateOptionsEnum { adFailIfNotExists = -1 }
@@ -44,7 +45,7 @@ namespace ADODB
 		public int State = 0;
 		public bool EOF = true;
 
-		public void Open(object source, object activeConnection, CursorTypeEnum cursorType)
+		public void Open(object source, object activeConnection, CursorTypeEnum cursorType, LockTypeEnum lockType)
 		{
 			throw Store.NotAvailable(Convert.ToString(source));
 		}

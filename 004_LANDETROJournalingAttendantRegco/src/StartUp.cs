@@ -64,8 +64,6 @@ namespace LANDETRO.Journaling.Attendant.Regcount
             Trace.WriteLine("Start", strCat);
 			try
 			{
-				teStop = new AutoResetEvent(false);
-                
                 Trace.WriteLine("Starting regcount in worker thread", strCat);				
 				teStop = new AutoResetEvent(false);
 				thProcess = new Thread (new ThreadStart (Processing));
@@ -84,14 +82,17 @@ namespace LANDETRO.Journaling.Attendant.Regcount
 		public void     Stop()
 		{
             Trace.WriteLine("Stop", strCat);
-            if (teStop != null)
+            // The worker clears both fields when it ends, so Stop works on its own copies.
+            AutoResetEvent teStopping = teStop;
+            Thread thStopping = thProcess;
+            if (teStopping != null)
 			{
-				teStop.Set ();
-                if (thProcess != null)
+				teStopping.Set ();
+                if (thStopping != null)
                 {
                     // Waits for ProcessMain to return so the native loop is not left running after
                     // Stop.
-                    thProcess.Join();
+                    thStopping.Join();
                 }				
                 Trace.WriteLine("Thread stoped", strCat);
 			}

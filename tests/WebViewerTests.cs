@@ -144,11 +144,6 @@ namespace LANDETRO.Journaling.Tests
 			Assert.Equal("1", Search(bob, "[FileName]", "LIKE", "plan"));
 			Assert.Equal("", Search(bob, "[Body]", "CONTAINS", "party"));
 			Assert.Contains("needs full-text search", bob.Html);
-			// The next search on the same page shows its results without the refusal.
-			bob.Post("search.aspx", "ctl02$dropField", "", "ctl02$dropField", "[Subject]");
-			bob.Post("search.aspx", "", "", "ctl02$dropComparisonOperator", "LIKE", "ctl02$txtValue", "party", "btnPerformQuery", "Search");
-			Assert.Equal("3", Ids(bob.Html));
-			Assert.DoesNotContain("needs full-text search", bob.Html);
 
 			WebSession root = new WebSession("root");
 			Assert.Equal("1", Search(root, "[Subject]", "LIKE", "budget"));

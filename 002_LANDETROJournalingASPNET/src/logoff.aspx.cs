@@ -49,8 +49,8 @@ namespace LANDETRO.Journaling.ASPNET
 		private void Page_Load(object sender, System.EventArgs e)
 		{
 			System.Diagnostics.Trace.WriteLine("Loading. SessionID: " + Session.SessionID + ", user:" + User.Identity.Name + ", ip:" + Request.UserHostAddress ,strCat);
-			((HtmlControl)butClose).Attributes.Add("onclick", "javascript:window.close();");
-			((HtmlInputControl)butClose).Value = StringsProvider1.GetString(butClose,"");
+			butClose.Attributes.Add("onclick", "javascript:window.close();");
+			butClose.Value = StringsProvider1.GetString(butClose,"");
 			string str = "RESET_" + Session.SessionID;
 			// The RESET_ marker for this session is replaced with the current time and expires
 			// five minutes later, absolutely, with no sliding window.

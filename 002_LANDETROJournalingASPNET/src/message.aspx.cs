@@ -148,7 +148,7 @@ namespace LANDETRO.Journaling.ASPNET
 			
 			base.Trace.Write("DAL","GetEmailMessage");
 			// Replaces JournalDS, so anything bound to the old instance must be bound again.
-			JournalDS = (LANDETRO.Journaling.DAL.JournalingDataSet)pData.GetEmailMessage(fMessageID); 
+			JournalDS = pData.GetEmailMessage(fMessageID); 
 			
 			base.Trace.Write("DAL","GetEmailAllAttachments");
 			JournalDS.Merge(pData.GetEmailAllAttachments(fMessageID)); // merge datasets

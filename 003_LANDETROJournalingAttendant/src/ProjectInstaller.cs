@@ -206,19 +206,19 @@ namespace LANDETRO.Journaling.Attendant
 				base.Install(stateSaver);
 
 			// Service properties
-			string strBaseDir = (string)(this.Context.Parameters["BaseDir"]);
-			string strSettingsDir = (string)(this.Context.Parameters["SettingsDir"]);
-			string strDebugDir = (string)(this.Context.Parameters["DebugDir"]);
-			string strDataDir = (string)(this.Context.Parameters["DataDir"]);
-			string strDALDir = (string)(this.Context.Parameters["DALDir"]);
-			string strRegKey = (string)(this.Context.Parameters["RegKey"]);
+			string strBaseDir = this.Context.Parameters["BaseDir"];
+			string strSettingsDir = this.Context.Parameters["SettingsDir"];
+			string strDebugDir = this.Context.Parameters["DebugDir"];
+			string strDataDir = this.Context.Parameters["DataDir"];
+			string strDALDir = this.Context.Parameters["DALDir"];
+			string strRegKey = this.Context.Parameters["RegKey"];
 			string strLicKey = (string)(this.Context.Parameters["LicKey"]);
-			string strAdminEmail = (string)(this.Context.Parameters["Email"]);
-			string strMajorVer = (string)(this.Context.Parameters["MajorVer"]);
-			string strMinorVer = (string)(this.Context.Parameters["MinorVer"]);
-			string strBuild = (string)(this.Context.Parameters["Build"]);
-			string strTempDir = (string)(this.Context.Parameters["TempDir"]);
-			string strUpgrade = (string)(this.Context.Parameters["Upgrade"]);
+			string strAdminEmail = this.Context.Parameters["Email"];
+			string strMajorVer = this.Context.Parameters["MajorVer"];
+			string strMinorVer = this.Context.Parameters["MinorVer"];
+			string strBuild = this.Context.Parameters["Build"];
+			string strTempDir = this.Context.Parameters["TempDir"];
+			string strUpgrade = this.Context.Parameters["Upgrade"];
 			// Any value other than exactly "true", including none at all, means a fresh install
 			// that writes licence, e-mail and database path.
 			bool bUpgrade = (strUpgrade == "true");

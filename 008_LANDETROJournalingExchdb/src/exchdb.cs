@@ -142,7 +142,7 @@ namespace LANDETRO.Journaling.Exchdb
 				System.Diagnostics.Trace.WriteLine("Using recordset: " + objRs, CATEGORY);
 
 				System.Diagnostics.Trace.WriteLine("Executing: " + str, CATEGORY);
-				objRs.Open(((object)str),objCon,CursorTypeEnum.adOpenKeyset,LockTypeEnum.adLockOptimistic );
+				objRs.Open(str,objCon,CursorTypeEnum.adOpenKeyset,LockTypeEnum.adLockOptimistic );
 				System.Diagnostics.Trace.WriteLine("executed command", CATEGORY);
 
 				int nr = 0;
@@ -540,7 +540,7 @@ namespace LANDETRO.Journaling.Exchdb
 				try
 				{
 					CDOEXLib.IDataSource source = msg.DataSource;
-					source.OpenObject(part as object,"IBodyPart");
+					source.OpenObject(part,"IBodyPart");
 					name = msg.Subject + ".eml";
 				}
 				catch(Exception ex)
@@ -635,7 +635,7 @@ namespace LANDETRO.Journaling.Exchdb
 				CDOEXLib.IBodyPart part = msg.Attachments[1];
 				CDOEXLib.IDataSource src = outmsg.DataSource;
 				// copy
-				src.OpenObject(part as object,"IBodyPart");
+				src.OpenObject(part,"IBodyPart");
 
 				// extract envelope sender and fix original message sender header
 				string sender = "";

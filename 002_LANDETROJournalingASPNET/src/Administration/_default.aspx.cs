@@ -193,7 +193,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration
 
 			for (int i = 0; i < WizardSteps.Count; i++)
 			{
-				System.Web.UI.Control uc = (System.Web.UI.Control)FindControl("ctlWizardStep" + i.ToString());
+				System.Web.UI.Control uc = FindControl("ctlWizardStep" + i.ToString());
 				if (uc != null)
 				{
 					if (i == iPageID)
@@ -281,7 +281,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration
 				LANDETRO.Journaling.Settings.Global.LoadSettings(ArchiveDS, DleDS, null, (System.Security.Principal.WindowsIdentity)User.Identity);
 				for (int i = 0; i < WizardSteps.Count; i++)
 				{
-					System.Web.UI.Control uc = (System.Web.UI.Control)FindControl("ctlWizardStep" + i.ToString());                
+					System.Web.UI.Control uc = FindControl("ctlWizardStep" + i.ToString());                
 					// Pages are validated and saved in tab order. The first invalid page is shown
 					// and stops the save, but pages before it have already written into the
 					// in-memory settings.
@@ -310,7 +310,7 @@ namespace LANDETRO.Journaling.ASPNET.Administration
 				// five minutes.
 				Cache.Insert(result, System.DateTime.Now, null, System.DateTime.Now.AddMinutes(5),System.TimeSpan.Zero); 
 				System.Diagnostics.Trace.WriteLine("Cache reset", strCat); 
-				((LANDETRO.Journaling.ASPNET.UserControls.Header)Header1).Refresh();
+				Header1.Refresh();
 				return true;
 			}
 			catch (JournalingException ex2)

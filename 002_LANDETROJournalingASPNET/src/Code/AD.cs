@@ -84,7 +84,7 @@ namespace LANDETRO.Journaling.ASPNET.Code
 			if (m_cache[strResetLabel]==null)	// apararently cache has been cleared - re-create state label
 				ResetCache();
 
-			CacheDependency cd = new CacheDependency((string[])null,new string[]{strResetLabel});
+			CacheDependency cd = new CacheDependency(null,new string[]{strResetLabel});
 			m_cache.Insert(strKey,oObject,cd,DateTime.Now.Add(tsExpire),System.TimeSpan.Zero);
 		}
 		#endregion

@@ -168,9 +168,9 @@ namespace LANDETRO.Journaling.ASPNET.UserControls
 			// The stored tab name is a string key, so it is localized before it is compared with
 			// the already localized tab text; an empty key never marks a tab as active.
 			if ((CurrentTabName != "")&&(String.Compare(StringsProvider1.GetString(lstTabs, CurrentTabName), item.Name)==0))
-                ((WebControl)e.Item).CssClass = "tabActive";
+                e.Item.CssClass = "tabActive";
 			else
-                ((WebControl)e.Item).CssClass = "tabInactive";
+                e.Item.CssClass = "tabInactive";
 		}
 
 		/// <summary>
@@ -216,7 +216,7 @@ namespace LANDETRO.Journaling.ASPNET.UserControls
 			HyperLink lnk = (HyperLink)e.Item.FindControl("lnkRightTab");
 			lnk.Text = item.Name; 
 			lnk.NavigateUrl = item.Url;
-            ((WebControl)e.Item).CssClass = "tabInactiveRight";
+            e.Item.CssClass = "tabInactiveRight";
 		}
 	}
 

@@ -13,6 +13,7 @@ using LANDETRO.Journaling.Config;
 using System.Collections;
 using System.Text.RegularExpressions;
 using LANDETRO.Journaling.Localization;
+using LANDETRO.Journaling.ADRemoting;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 
@@ -94,9 +95,9 @@ namespace LANDETRO.Journaling.Exchdb
 			, int iBatchSize)
 		{
 			System.Diagnostics.Trace.WriteLine("get_mails()", CATEGORY);
-			// Folder type comes from get_mbx_data: 0 is a mailbox whose inbox must be looked up, 2
-			// is a public folder read directly at its URL, and anything else is rejected.
-			if (m_foldertype == 0 )		//mailbox
+			// Folder type comes from get_mbx_data: a mailbox's inbox must be looked up, a public
+			// folder is read directly at its URL, and anything else is rejected.
+			if (m_foldertype == LocationType.ExchangeMBStore )
 			{
 				// find inbox url
 				if (!get_inbox_url(m_mbxUrl,out m_strInboxUrl))
@@ -106,7 +107,7 @@ namespace LANDETRO.Journaling.Exchdb
 					return false;
 				}
 			}
-			else if ( m_foldertype == 2 ) //public folder
+			else if ( m_foldertype == LocationType.ExchangePFStore )
 			{
 				m_strInboxUrl = m_mbxUrl;
 			}
@@ -709,7 +710,7 @@ namespace LANDETRO.Journaling.Exchdb
 
 				searcher.SearchRoot = root2;
 
-				if ( m_foldertype == 0 )		// mailbox
+				if ( m_foldertype == LocationType.ExchangeMBStore )
 				{
 					System.Diagnostics.Trace.WriteLine("looking up user mailbox: " + strUserEmail, CATEGORY);
 					// The address is escaped so that characters such as '*', '(' and ')' cannot
@@ -754,12 +755,12 @@ namespace LANDETRO.Journaling.Exchdb
 					searcher.Dispose();
 					root2.Dispose();
 				}
-				else if ( m_foldertype == 1)	// group
+				else if ( m_foldertype == LocationType.ExchangeGroup)
 				{
 					System.Diagnostics.Trace.WriteLine("Groups not supported", CATEGORY);
 					return false;
 				}
-				else if ( m_foldertype == 2 )	// public folder
+				else if ( m_foldertype == LocationType.ExchangePFStore )
 				{
 					string url = "";
 					System.Diagnostics.Trace.WriteLine("looking up public folder: " + strUserEmail, CATEGORY);
@@ -911,15 +912,15 @@ namespace LANDETRO.Journaling.Exchdb
 
 		private bool find_public_folder2(OleDbConnection con, string strEmail, string strRoot, ref string strUrl)
 		{
-			string strXqurey;
-			strXqurey = "select * from SCOPE('shallow traversal of \"";
-			strXqurey += strRoot;
-			strXqurey += "\"') where \"DAV:isfolder\"=true";
+			string strQuery;
+			strQuery = "select * from SCOPE('shallow traversal of \"";
+			strQuery += strRoot;
+			strQuery += "\"') where \"DAV:isfolder\"=true";
 			
-			System.Diagnostics.Trace.WriteLine("find_public_folder2: " + strXqurey, CATEGORY);
+			System.Diagnostics.Trace.WriteLine("find_public_folder2: " + strQuery, CATEGORY);
 			OleDbCommand cmd2;
 			OleDbDataReader reader;
-			cmd2 = new OleDbCommand(strXqurey, con);
+			cmd2 = new OleDbCommand(strQuery, con);
 			// Every subfolder at this level is checked, and searched below when it has subfolders.
 			reader = cmd2.ExecuteReader();
 			while(reader.Read())
@@ -950,13 +951,13 @@ namespace LANDETRO.Journaling.Exchdb
 					// Create and open OleDbConnection object
 					string strConn;
 					strConn = "Provider=Exoledb.DataSource;Mode=Read;User ID=\"\";Data Source=" + strRoot + ";";
-					OleDbConnection cxxn = new OleDbConnection(strConn); 
-					cxxn.Open();
+					OleDbConnection conn = new OleDbConnection(strConn); 
+					conn.Open();
 
 					string newfolder = strRoot + "/" + reader["DAV:displayname"].ToString();
-					bool ret = find_public_folder2(cxxn, strEmail, newfolder, ref strUrl );
-					cxxn.Dispose();
-					cxxn = null;
+					bool ret = find_public_folder2(conn, strEmail, newfolder, ref strUrl );
+					conn.Dispose();
+					conn = null;
 					if ( ret )
 					{
 						reader.Close();
@@ -998,23 +999,23 @@ namespace LANDETRO.Journaling.Exchdb
 
 		private bool find_publicfolderurl(string strEmail, string strPublicFolderTreeName, string strDomain, ref string strUrl)
 		{
-			string strXqing;
+			string strConn;
 			string strDataSource;
 			
 			strPublicFolderTreeName = GetPublicFolderNC(strDomain, strPublicFolderTreeName);
 
 			strDataSource = strPublicFolderTreeName;
 			
-			strXqing = "Provider=Exoledb.DataSource;Mode=Read;User ID=\"\";Data Source=" + strDataSource + ";";
+			strConn = "Provider=Exoledb.DataSource;Mode=Read;User ID=\"\";Data Source=" + strDataSource + ";";
 
-			System.Diagnostics.Trace.WriteLine("connectionstring: " + strXqing, CATEGORY);
-			OleDbConnection cxxn = new OleDbConnection(strXqing); 
-			cxxn.Open();
+			System.Diagnostics.Trace.WriteLine("connectionstring: " + strConn, CATEGORY);
+			OleDbConnection conn = new OleDbConnection(strConn); 
+			conn.Open();
 
-			bool ret = find_public_folder2(cxxn, strEmail, strDataSource, ref strUrl);
+			bool ret = find_public_folder2(conn, strEmail, strDataSource, ref strUrl);
 
-			cxxn.Dispose();
-			cxxn = null;
+			conn.Dispose();
+			conn = null;
 			
 			return ret;
 		}

@@ -7,8 +7,8 @@
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 run=/tmp/landetro
-web=$root/002_LANDETROJournalingASPNET/src
-attendant=$root/003_LANDETROJournalingAttendant/bin/Debug
+web=$root/LANDETRO.Journaling.ASPNET/src
+attendant=$root/LANDETRO.Journaling.Attendant/bin/Debug
 
 stop() {
 	for f in "$run/nginx.pid" "$run/fastcgi.pid" "$run/sqlserver.pid" "$run/attendant.lock" /tmp/landetro-directory/slapd.pid; do

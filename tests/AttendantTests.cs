@@ -14,7 +14,7 @@ namespace LANDETRO.Journaling.Tests
 		public void ServiceRunsPluginsAndLogsTheRefusedOnes()
 		{
 			DirectoryStandIn.Start();
-			string strFolder = DirectoryStandIn.Copy("003_LANDETROJournalingAttendant/bin/Debug");
+			string strFolder = DirectoryStandIn.Copy("LANDETRO.Journaling.Attendant/bin/Debug");
 			Process service = DirectoryStandIn.Run("mono-service", "--no-daemon -l:" + strFolder + "/attendant.lock -d:" + strFolder + " LANDETRO.Journaling.Attendant.exe", strFolder);
 			TcpClientChannel channel = DirectoryStandIn.SecureChannel();
 			try
@@ -51,7 +51,7 @@ namespace LANDETRO.Journaling.Tests
 		[Fact]
 		public void RemotingInstallerRewritesItsConfig()
 		{
-			string strFolder = DirectoryStandIn.Copy("005_LANDETROJournalingAttendantRemot/bin/Debug");
+			string strFolder = DirectoryStandIn.Copy("LANDETRO.Journaling.Attendant.Remoting/bin/Debug");
 			Process install = DirectoryStandIn.Run(Path.Combine(DirectoryStandIn.Root, "stubs/InstallUtil/bin/Debug/InstallUtil.exe"),
 				"/RemotePort=9095 /SettingsDir=/opt/archiver/Settings /DebugDir=/var/log/archiver/ " + strFolder + "/LANDETRO.Journaling.Attendant.Remoting.exe");
 			install.WaitForExit();
@@ -66,7 +66,7 @@ namespace LANDETRO.Journaling.Tests
 		[Fact]
 		public void WebInstallerRewritesWebConfig()
 		{
-			string strFolder = DirectoryStandIn.Copy("002_LANDETROJournalingASPNET/src");
+			string strFolder = DirectoryStandIn.Copy("LANDETRO.Journaling.ASPNET/src");
 			Process install = DirectoryStandIn.Run(Path.Combine(DirectoryStandIn.Root, "stubs/InstallUtil/bin/Debug/InstallUtil.exe"),
 				"/BaseDir=" + strFolder + " /SettingsDir=/opt/archiver/Settings /DataDir=/opt/archiver/Data /DALDir=/opt/archiver/DAL /DebugDir=/var/log/archiver/ /RemoteMachine=127.0.0.2 /RemotePort=9085 " + strFolder + "/bin/LANDETRO.Journaling.ASPNET.dll");
 			install.WaitForExit();

@@ -63,7 +63,7 @@ namespace LANDETRO.Journaling.Tests
 		[Fact]
 		public void RemotingHostServesLookupsToAuthenticatedCallers()
 		{
-			Process host = DirectoryStandIn.Run(Path.Combine(DirectoryStandIn.Root, "005_LANDETROJournalingAttendantRemot/bin/Debug/LANDETRO.Journaling.Attendant.Remoting.exe"), "");
+			Process host = DirectoryStandIn.Run(Path.Combine(DirectoryStandIn.Root, "LANDETRO.Journaling.Attendant.Remoting/bin/Debug/LANDETRO.Journaling.Attendant.Remoting.exe"), "");
 			TcpClientChannel channel = null;
 			try
 			{
